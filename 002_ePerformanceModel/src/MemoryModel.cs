@@ -1,0 +1,235 @@
+using System;
+using System.Collections;
+using System.Threading;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Security.Principal;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Serialization.Formatters;
+using ePeformance.Model.Interface;
+using ePerformance.Library;
+using MemCheck.Interface;
+
+namespace ePerformance.Model
+{
+    /// <summary>
+    /// Provide operations on MemoryModel.
+    /// </summary>
+    public class MemoryModel : IMemoryModel, IDisposable
+    {
+        private MemoryInfo.MEMORYSTATUSEX memInfo = new MemoryInfo.MEMORYSTATUSEX();
+        private long totalPhysicalMemory = -1;
+        private IpcChannel m_TcpChan;
+        private MemCheck.Interface.IMemCheck memCheck = null;
+        private bool serviceready = false;
+        private MemoryModelUpdateEventHandler MemoryModelUpdateEventHandler = null;
+
+        /// <summary>
+        /// Constructor for MemoryModel class.
+        /// </summary>
+        public MemoryModel()
+        {
+            MemoryInfo.GlobalMemoryStatusEx(ref memInfo);
+            // Total memory is read once at construction. Available memory is queried on every
+            // read.
+            totalPhysicalMemory = memInfo.ullTotalPhys;
+            Connect();
+        }
+
+        /// <summary>
+        /// Connect to ipc service MemCheck.
+        /// </summary>
+        private void Connect()
+        {
+            if (ServicesInfo.MemCheck.Present && ServicesInfo.MemCheck.Active)
+            {
+                IDictionary properties = new Hashtable();
+                // The channel name differs from DiskModel's, so both models can register channels
+                // in the same process.
+                properties["name"] = "ipc ePerformance client 2.5";
+                properties["portName"] = Guid.NewGuid().ToString();
+                properties["connectionTimeout"] = 500;
+                SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+                properties["authorizedGroup"] = sid.Translate(typeof(NTAccount)).ToString();
+                BinaryServerFormatterSinkProvider x = new BinaryServerFormatterSinkProvider();
+                x.TypeFilterLevel = TypeFilterLevel.Low;
+                BinaryClientFormatterSinkProvider y = new BinaryClientFormatterSinkProvider();
+                m_TcpChan = new IpcChannel(properties, y, x);
+                try
+                {
+                    ChannelServices.RegisterChannel(m_TcpChan, true);
+                    memCheck = (MemCheck.Interface.IMemCheck)(Activator.GetObject(typeof(MemCheck.Interface.IMemCheck), "ipc://MemCheckv25/MemCheck"));
+                }
+                catch
+                {
+                    m_TcpChan = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Operate the paging memory by using API ClearPageSet in process container dll.
+        /// </summary>
+        private void memOptProc()
+        {
+            WorkingSetControl.MemOptProc(-1);
+            if (memCheck != null)
+            {
+                memCheck.FreeMemory();
+            }
+            if (MemoryModelUpdateEventHandler != null)
+            {
+                MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.FreePhysicalMemory);
+            }
+        }
+
+        #region IMemoryModel Members
+
+        public long TotalPhysicalMemory
+        {
+            get { return totalPhysicalMemory; }
+        }
+
+        public long AvailPhysicalMemory
+        {
+            get
+            {
+                MemoryInfo.GlobalMemoryStatusEx(ref memInfo);
+                return memInfo.ullAvailphys;
+            }
+        }
+
+        public long UsedPhysicalMemory
+        {
+            // Computed from two separate calls. For example, 4096 MB total and 1024 MB available
+            // give 3072 MB used.
+            get { return TotalPhysicalMemory - AvailPhysicalMemory; }
+        }
+
+        public bool AutoMemOptEnabled
+        {
+            get
+            {
+                // Reports false when there is no service connection.
+                return memCheck == null ? false : memCheck.AutoMemOptEnabled;
+            }
+            set
+            {
+                // Without a connection the setting is ignored and no event is raised.
+                if (memCheck != null)
+                {
+                    memCheck.AutoMemOptEnabled = value;
+                    if (MemoryModelUpdateEventHandler != null)
+                    {
+                        MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.AutoMemOptEnabled);
+                    }
+                }
+            }
+        }
+
+        public bool AutoInformEnabled
+        {
+            get
+            {
+                if (memCheck != null)
+                {
+                    // ServiceReady is raised only on the first successful read after a
+                    // (re)connection.
+                    if (!serviceready)
+                    {
+                        if (MemoryModelUpdateEventHandler != null)
+                        {
+                            MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.ServiceReady);
+                        }
+                        serviceready = true;
+                    }
+                    return memCheck.AutoInformEnabled;
+                }
+                else
+                {
+                    // Each read while disconnected retries the connection. A later read may then
+                    // succeed and raise ServiceReady.
+                    Connect();
+                    serviceready = false;
+                    return false;
+                }
+            }
+            set
+            {
+                if (memCheck != null)
+                {
+                    memCheck.AutoInformEnabled = value;
+                    if (MemoryModelUpdateEventHandler != null)
+                    {
+                        MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.AutoInformEnabled);
+                    }
+                }
+            }
+        }
+
+        public bool IsConnected
+        {
+            // Connection state is derived from AutoInformEnabled. Reading it can reconnect and
+            // raise ServiceReady.
+            get { return AutoInformEnabled; }
+        }
+
+        public bool MemoryUpgradeRecommendation
+        {
+            get
+            {
+                if (memCheck == null)
+                {
+                    return false;
+                }
+                // Recommends an upgrade when at least 66% of samples were above 60% and at least
+                // 33% were above 80%.
+                if (memCheck.Above60Ratio >= 0.66 && memCheck.Above80Ratio >= 0.33)
+                {
+                    return true;
+                }
+                return false;
+            }
+        }
+
+        public void FreePhysicallMemory(bool threaded)
+        {
+            if (threaded)
+            {
+                // Uses a dedicated thread instead of the pool. The caller returns at once, and the
+                // event is raised from that thread.
+                new Thread(new ThreadStart(memOptProc)).Start();
+            }
+            else
+            {
+                memOptProc();
+            }
+        }
+
+        public event MemoryModelUpdateEventHandler MemoryModelUpdateEvent
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            add
+            {
+                MemoryModelUpdateEventHandler += value;
+            }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            remove
+            {
+                MemoryModelUpdateEventHandler -= value;
+            }
+        }
+
+        /// <summary>
+        /// Unregisters the channel. The field is not cleared.
+        /// </summary>
+        public void Dispose()
+        {
+            if (m_TcpChan != null)
+            {
+                ChannelServices.UnregisterChannel(m_TcpChan);
+            }
+        }
+
+        #endregion
+    }
+}
