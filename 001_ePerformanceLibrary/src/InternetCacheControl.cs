@@ -94,8 +94,8 @@ namespace ePerformance.Library
 			IntPtr buffer = IntPtr.Zero;
 			IntPtr hADEnumHandle = IntPtr.Zero;
 			INTERNET_CACHE_ENTRY_INFO ICEInfo;
-			// Only COUNT adds to this, so other actions return -1.
-			long rtn = (int)action == (int)ActionType.COUNT ? 0 : -1;
+			// Only ENUM adds to this, so other actions return -1.
+			long rtn = action == ActionType.ENUM ? 0 : -1;
 
 			switch (type)
 			{

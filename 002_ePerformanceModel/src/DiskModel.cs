@@ -136,7 +136,7 @@ namespace ePerformance.Model
                 m_TcpChan = new IpcChannel(properties, y, x);
                 try
                 {
-                    ChannelServices.RegisterChannel(m_TcpChan, true);
+                    ChannelServices.RegisterChannel(m_TcpChan, (object)m_TcpChan is ISecurableChannel);
                     memCheck = (MemCheck.Interface.IMemCheck)(Activator.GetObject(typeof(MemCheck.Interface.IMemCheck), "ipc://MemCheckv25/MemCheck"));
                 }
                 catch
@@ -340,7 +340,7 @@ namespace ePerformance.Model
             // Holding the category mutex makes a concurrent size query wait until emptying is
             // done.
             mutexTmpInternetFiles.WaitOne();
-            InternetCacheControl.InternetCacheHandler(CacheType.TmpInternetFiles, ActionType.Empty);
+            InternetCacheControl.InternetCacheHandler(CacheType.TMPFILES, ActionType.DEL);
             mutexTmpInternetFiles.ReleaseMutex();
             // Called after the mutex is released, because the getter it triggers takes the same
             // mutex.
@@ -417,7 +417,7 @@ namespace ePerformance.Model
                 return;
             }
             mutexInternetCookies.WaitOne();
-            InternetCacheControl.InternetCacheHandler(CacheType.InternetCookies, ActionType.Empty);
+            InternetCacheControl.InternetCacheHandler(CacheType.COOKIES, ActionType.DEL);
             mutexInternetCookies.ReleaseMutex();
             updateValue(DiskModelUpdateItem.InternetCookiesFinish);
         }
@@ -472,7 +472,7 @@ namespace ePerformance.Model
                 return;
             }
             mutexRecentlyAccessedURLs.WaitOne();
-            InternetCacheControl.InternetCacheHandler(CacheType.History, ActionType.Empty);
+            InternetCacheControl.InternetCacheHandler(CacheType.HISTORY, ActionType.DEL);
             // History in the cache and typed URLs in the registry are both cleared under one
             // mutex, so the count reflects both.
             emptyTypedURL();
@@ -558,7 +558,7 @@ namespace ePerformance.Model
                     return 0;
                 }
                 mutexTmpInternetFiles.WaitOne();
-                long returnValue = InternetCacheControl.InternetCacheHandler(CacheType.TmpInternetFiles, ActionType.Enum);
+                long returnValue = InternetCacheControl.InternetCacheHandler(CacheType.TMPFILES, ActionType.ENUM);
                 mutexTmpInternetFiles.ReleaseMutex();
                 return returnValue;
             }
@@ -671,7 +671,7 @@ namespace ePerformance.Model
                     return 0;
                 }
                 mutexInternetCookies.WaitOne();
-                long returnValue = InternetCacheControl.InternetCacheHandler(CacheType.InternetCookies, ActionType.Enum);
+                long returnValue = InternetCacheControl.InternetCacheHandler(CacheType.COOKIES, ActionType.ENUM);
                 mutexInternetCookies.ReleaseMutex();
                 return returnValue;
             }
@@ -686,7 +686,7 @@ namespace ePerformance.Model
                     return 0;
                 }
                 mutexRecentlyAccessedURLs.WaitOne();
-                long returnValue = InternetCacheControl.InternetCacheHandler(CacheType.History, ActionType.Enum);
+                long returnValue = InternetCacheControl.InternetCacheHandler(CacheType.HISTORY, ActionType.ENUM);
                 mutexRecentlyAccessedURLs.ReleaseMutex();
                 return returnValue;
             }

@@ -5,7 +5,7 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Security.Principal;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Serialization.Formatters;
-using ePeformance.Model.Interface;
+using ePerformance.Model.Interface;
 using ePerformance.Library;
 using MemCheck.Interface;
 
@@ -56,7 +56,7 @@ namespace ePerformance.Model
                 m_TcpChan = new IpcChannel(properties, y, x);
                 try
                 {
-                    ChannelServices.RegisterChannel(m_TcpChan, true);
+                    ChannelServices.RegisterChannel(m_TcpChan, (object)m_TcpChan is ISecurableChannel);
                     memCheck = (MemCheck.Interface.IMemCheck)(Activator.GetObject(typeof(MemCheck.Interface.IMemCheck), "ipc://MemCheckv25/MemCheck"));
                 }
                 catch
@@ -78,7 +78,7 @@ namespace ePerformance.Model
             }
             if (MemoryModelUpdateEventHandler != null)
             {
-                MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.FreePhysicalMemory);
+                MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.EndOfFreeMemory);
             }
         }
 
@@ -120,7 +120,7 @@ namespace ePerformance.Model
                     memCheck.AutoMemOptEnabled = value;
                     if (MemoryModelUpdateEventHandler != null)
                     {
-                        MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.AutoMemOptEnabled);
+                        MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.AutoMemOptStateChange);
                     }
                 }
             }
@@ -132,13 +132,13 @@ namespace ePerformance.Model
             {
                 if (memCheck != null)
                 {
-                    // ServiceReady is raised only on the first successful read after a
+                    // ServiceConnected is raised only on the first successful read after a
                     // (re)connection.
                     if (!serviceready)
                     {
                         if (MemoryModelUpdateEventHandler != null)
                         {
-                            MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.ServiceReady);
+                            MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.ServiceConnected);
                         }
                         serviceready = true;
                     }
@@ -147,7 +147,7 @@ namespace ePerformance.Model
                 else
                 {
                     // Each read while disconnected retries the connection. A later read may then
-                    // succeed and raise ServiceReady.
+                    // succeed and raise ServiceConnected.
                     Connect();
                     serviceready = false;
                     return false;
@@ -160,7 +160,7 @@ namespace ePerformance.Model
                     memCheck.AutoInformEnabled = value;
                     if (MemoryModelUpdateEventHandler != null)
                     {
-                        MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.AutoInformEnabled);
+                        MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.AutoInformStateChange);
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace ePerformance.Model
         public bool IsConnected
         {
             // Connection state is derived from AutoInformEnabled. Reading it can reconnect and
-            // raise ServiceReady.
+            // raise ServiceConnected.
             get { return AutoInformEnabled; }
         }
 

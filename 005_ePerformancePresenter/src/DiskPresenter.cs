@@ -380,7 +380,7 @@ namespace ePerformance.Presenter
             // passes for the finished cleanup.
             switch (item)
             {
-                case DiskModelUpdateItem.OnTmpInternetFilesStatusChecked:
+                case DiskModelUpdateItem.TmpInternetFiles:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -389,7 +389,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnEmptyTmpInternetFilesEnd:
+                case DiskModelUpdateItem.TmpInternetFilesFinish:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -398,7 +398,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnTmpSystemFilesStatusChecked:
+                case DiskModelUpdateItem.TmpSystemFiles:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -406,7 +406,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnEmptyTmpSystemFilesEnd:
+                case DiskModelUpdateItem.TmpSystemFilesFinish:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -415,7 +415,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnRecycleBinStatusChecked:
+                case DiskModelUpdateItem.RecycleBin:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -423,7 +423,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnEmptyRecycleBinEnd:
+                case DiskModelUpdateItem.RecycleBinFinish:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -432,7 +432,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnInternetCookiesStatusChecked:
+                case DiskModelUpdateItem.InternetCookies:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -440,7 +440,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnEmptyInternetCookiesEnd:
+                case DiskModelUpdateItem.InternetCookiesFinish:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -449,8 +449,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                // The model's item names are used exactly as declared.
-                case DiskModelUpdateItem.OnReasetlyAccessedURLsStatusChecked:
+                case DiskModelUpdateItem.RecentlyAccessedURLs:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -459,7 +458,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnEmptyResetlyAccessedURLsEnd:
+                case DiskModelUpdateItem.RecentlyAccessedURLsFinish:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -468,7 +467,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnSavedInternetPWDsStatusChecked:
+                case DiskModelUpdateItem.SavedInternetPWDs:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(
@@ -476,7 +475,7 @@ namespace ePerformance.Presenter
                     }
                     break;
 
-                case DiskModelUpdateItem.OnEmptySavedInternetPWDsEnd:
+                case DiskModelUpdateItem.SavedInternetPWDsFinish:
                     if (this.panelUpdateEvent != null)
                     {
                         this.panelUpdateEvent(

@@ -1,6 +1,6 @@
 using ePerformance.Model;
 using System;
-using ePeformance.Model.Interface;
+using ePerformance.Model.Interface;
 using System.Timers;
 
 namespace ePerformance.Presenter
@@ -151,7 +151,7 @@ namespace ePerformance.Presenter
             // Subscribe before the timer starts, so connection events are not missed while the
             // first ticks run.
             this.memory.MemoryModelUpdateEvent += 
-                new ePeformance.Model.Interface.MemoryModelUpdateEventHandler(
+                new ePerformance.Model.Interface.MemoryModelUpdateEventHandler(
                 memory_MemoryModelUpdateEvent);
 
             //start update timer

@@ -91,7 +91,7 @@ namespace MemCheck.Service
          // Register a channel
          if (channel != null)
          {
-            ChannelServices.RegisterChannel(channel, true);
+            ChannelServices.RegisterChannel(channel, (object)channel is ISecurableChannel);
          }
 
          memCheck.OnStart();
