@@ -325,10 +325,10 @@ namespace ePerformance.View
         // Initialize view color skin
         private void initColorSkin()
         {
-            // Only the Alririo appearance overrides the designer colors. It sets all labels and
+            // Only the alternate appearance overrides the designer colors. It sets all labels and
             // check boxes to black and takes line colors from UISetting. Other appearances keep
             // the designer values.
-            if (UISetting.AppearanceChange == UISetting.ModelEnum.Alririo)
+            if (UISetting.AppearanceChange == UISetting.ModelEnum.AlmostBlack)
             {
                 this.label1.ForeColor = this.labelTmpInternetFiles.ForeColor = this.labelTmpSystemFiles.ForeColor = this.labelRecycleBinFiles.ForeColor = this.labelRecentlyAccessedURLs.ForeColor = this.labelSavedInternetPwds.ForeColor = this.labelInternetCookies.ForeColor = this.checkBoxInternetCookies.ForeColor = this.checkBoxTmpInternetFiles.ForeColor = this.checkBoxTmpSystemFiles.ForeColor = this.checkBoxRecycleBinFiles.ForeColor = this.checkBoxRecntlyAccessedURLs.ForeColor = this.checkBoxSavedInternetPwds.ForeColor = Color.Black;
                 this.lineTop.BackColor = UISetting.UpperLine;
@@ -372,30 +372,30 @@ namespace ePerformance.View
 
             switch (item)
             {
-                case DiskPresenterUpdateItem.TmpInternetFilesSize:
-                case DiskPresenterUpdateItem.TmpInternetFilesNumber:
+                case DiskPresenterUpdateItem.TmpInternetFiles:
+                case DiskPresenterUpdateItem.EndOfEmptyTmpInternetFiles:
 
                     // Skips the write once the main view or this label is being torn down, so a
                     // late update does not touch a control mid-dispose.
                     if (mainView != null && !mainView.Disposing && !labelTmpInternetFiles.Disposing)
                     {
-                        // Byte counts go through SizeString with SizeEnum.Auto, which picks the
+                        // Byte counts go through SizeString with SizeEnum.BestFit, which picks the
                         // unit for display. The long is cast to double for it.
-                        Common.UpdateString(labelTmpInternetFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.Auto));
+                        Common.UpdateString(labelTmpInternetFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.BestFit));
                     }
                     break;
 
-                case DiskPresenterUpdateItem.TmpSystemFilesSize:
-                case DiskPresenterUpdateItem.TmpSystemFilesNumber:
+                case DiskPresenterUpdateItem.TmpSystemFiles:
+                case DiskPresenterUpdateItem.EndOfEmptyTmpSystemFiles:
 
                     if (mainView != null && !mainView.Disposing && !labelTmpSystemFiles.Disposing)
                     {
-                        Common.UpdateString(labelTmpSystemFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.Auto));
+                        Common.UpdateString(labelTmpSystemFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.BestFit));
                     }
                     break;
 
-                case DiskPresenterUpdateItem.InternetCookiesCount:
-                case DiskPresenterUpdateItem.InternetCookiesNumber:
+                case DiskPresenterUpdateItem.InternetCookies:
+                case DiskPresenterUpdateItem.EndOfEmptyInternetCookies:
 
                     if (mainView != null && !mainView.Disposing && !labelInternetCookies.Disposing)
                     {
@@ -405,17 +405,17 @@ namespace ePerformance.View
                     }
                     break;
 
-                case DiskPresenterUpdateItem.RecycleBinSize:
-                case DiskPresenterUpdateItem.RecycleBinNumber:
+                case DiskPresenterUpdateItem.RecycleBinFiles:
+                case DiskPresenterUpdateItem.EndOfEmptyRecycleBinFiles:
 
                     if (mainView != null && !mainView.Disposing && !labelRecycleBinFiles.Disposing)
                     {
-                        Common.UpdateString(labelRecycleBinFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.Auto));
+                        Common.UpdateString(labelRecycleBinFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.BestFit));
                     }
                     break;
 
-                case DiskPresenterUpdateItem.RecentlyAccessedURLsCount:
-                case DiskPresenterUpdateItem.RecentlyAccessedURLsNumber:
+                case DiskPresenterUpdateItem.RecentlyAccessedURLs:
+                case DiskPresenterUpdateItem.EndOfEmptyRecentlyAccessedURLs:
 
                     if (mainView != null && !mainView.Disposing && !labelRecentlyAccessedURLs.Disposing)
                     {
@@ -423,8 +423,8 @@ namespace ePerformance.View
                     }
                     break;
 
-                case DiskPresenterUpdateItem.SavedInternetPwdsCount:
-                case DiskPresenterUpdateItem.SavedInternetPwdsNumber:
+                case DiskPresenterUpdateItem.SavedInternetPWDs:
+                case DiskPresenterUpdateItem.EndOfEmptySavedInternetPWDs:
                     if (mainView != null && !mainView.Disposing && !labelSavedInternetPwds.Disposing)
                     {
                         Common.UpdateString(labelSavedInternetPwds, SizeOrNumber.ToString() + stringsResources.Record);
@@ -544,7 +544,7 @@ namespace ePerformance.View
             // InitializeComponent sets LeftButtonVisible to true.
             this.leftButton.Visible = false;
 
-            if (UISetting.AppearanceChange == UISetting.ModelEnum.Alririo)
+            if (UISetting.AppearanceChange == UISetting.ModelEnum.AlmostBlack)
             {
                 infoText.ForeColor = Color.Black;
             }

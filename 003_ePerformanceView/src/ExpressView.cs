@@ -144,7 +144,7 @@ namespace ePerformance.View
             {
                 switch (item)
                 {
-                    case MemoryPresenterUpdateItem.FreeMemory:
+                    case MemoryPresenterUpdateItem.EndOfFreeMemory:
                         {
                           
                             // The mutex serialises this handler with the disk handler so the
@@ -174,20 +174,20 @@ namespace ePerformance.View
                 displayMutex.WaitOne();
                 switch (item)
                 {
-                    case DiskPresenterUpdateItem.EmptyTmpInternetFiles:
+                    case DiskPresenterUpdateItem.EndOfEmptyTmpInternetFiles:
                         {
                             // Each clean-up adds what its area shrank by, for example 800 MB
                             // before minus 50 MB after adds 750 MB. Growth adds nothing.
                             currentFreedDiskSpace = currentFreedDiskSpace + ((previousTmpInternetFiles - SizeOrNumber > 0) ? previousTmpInternetFiles - SizeOrNumber : 0);
                             break;
                         }
-                    case DiskPresenterUpdateItem.EmptyTmpSystemFiles:
+                    case DiskPresenterUpdateItem.EndOfEmptyTmpSystemFiles:
                         {
 
                             currentFreedDiskSpace = currentFreedDiskSpace + ((previousTmpSystemFiles - SizeOrNumber > 0) ? previousTmpSystemFiles - SizeOrNumber : 0);
                             break;
                         }
-                    case DiskPresenterUpdateItem.EmptyRecycleBin:
+                    case DiskPresenterUpdateItem.EndOfEmptyRecycleBinFiles:
                         {
                             currentFreedDiskSpace = currentFreedDiskSpace + ((previousRecycleBin - SizeOrNumber > 0) ? previousRecycleBin - SizeOrNumber : 0);
                             break;

@@ -199,7 +199,7 @@ namespace ePerformance.View
 
         private void initColorSkin()
         {
-            if (((UISetting.ModelEnum) UISetting.AppearanceChange) == UISetting.ModelEnum.IMJ)
+            if (((UISetting.ModelEnum) UISetting.AppearanceChange) == UISetting.ModelEnum.AlmostBlack)
             {
                 this.lblTitle1.ForeColor = this.lblTitle2.ForeColor = this.lbl1.ForeColor = this.lbl2.ForeColor = this.lbl3.ForeColor = this.chkOpt.ForeColor = this.chkInform.ForeColor = Color.Black;
                 this.lineTop.BackColor = this.panel2.BackColor = UISetting.UpperLine;
@@ -247,8 +247,7 @@ namespace ePerformance.View
         {
             switch (item)
             {
-                case MemoryPresenterUpdateItem.TotalPhysicalMemory:
-                case MemoryPresenterUpdateItem.AvailPhysicalMemory:
+                case MemoryPresenterUpdateItem.MemoryUsageChange:
                     // Used is derived as total minus available. For example, 8192 MB total and
                     // 2048 MB available gives 6144 MB used.
                     this.updaterArgs[0] = this.memory.TotalPhysicalMemory - this.memory.AvailPhysicalMemory;
@@ -269,7 +268,7 @@ namespace ePerformance.View
                     }
                     break;
 
-                case MemoryPresenterUpdateItem.AutoMemOpt:
+                case MemoryPresenterUpdateItem.AutoMemOptStateChange:
                     // Comparing first avoids raising CheckedChanged, which would otherwise write
                     // the same value back to the presenter and could loop.
                     if (this.chkOpt.Checked != this.memory.AutoMemOptEanbled)
@@ -278,7 +277,7 @@ namespace ePerformance.View
                     }
                     break;
 
-                case MemoryPresenterUpdateItem.AutoInform:
+                case MemoryPresenterUpdateItem.AutoInformStateChange:
                     if (this.chkInform.Checked != this.memory.AutoInformEnabled)
                     {
                         this.chkInform.Checked = this.memory.AutoInformEnabled;
