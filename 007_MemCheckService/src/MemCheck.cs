@@ -254,10 +254,11 @@ namespace MemCheck.Service
             if (balloon == null)
             {
                 // Built once and reused. The working directory is the service's own folder, so the
-                // relative ballonPath resolves there.
+                // relative ballonPath resolves there (found from this assembly, since under a host
+                // such as mono-service Application.StartupPath is the host's folder).
                 balloon = new ProcessStartInfo();
                 balloon.FileName = ballonPath;
-                balloon.WorkingDirectory = Application.StartupPath;
+                balloon.WorkingDirectory = Path.GetDirectoryName(typeof(MemCheck).Assembly.Location);
             }
 
             ImpersonateUser.ImpersonateUserToCreateProcess(balloon);
