@@ -84,7 +84,7 @@ namespace ePerformance.Library
 
 		/// <summary>
 		/// Returns total bytes for temporary files, entry count for cookies or history, or -1 for
-		/// any action other than COUNT.
+		/// any action other than ENUM.
 		/// </summary>
 		public static long InternetCacheHandler(CacheType type, ActionType action)
 		{

@@ -55,8 +55,11 @@ namespace Alririo.Empowering.Windows.Forms
             base.OnPaint(e);
             if (!Enabled)
             {
+                Rectangle inside = Rectangle.Inflate(ClientRectangle, -3, -3);
+                using (Brush back = new SolidBrush(BackColor))
+                    e.Graphics.FillRectangle(back, inside);
                 e.Graphics.TextRenderingHint = TextRendering;
-                System.Windows.Forms.TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, DisableTextColor, BackColor);
+                System.Windows.Forms.TextRenderer.DrawText(e.Graphics, Text, Font, inside, DisableTextColor, BackColor);
             }
         }
     }

@@ -16,6 +16,10 @@ namespace Alririo.Empowering.Windows.Forms
 
         public Dialog()
         {
+            // Laid out in pixels: the designer's font-based scaling would push the buttons out.
+#pragma warning disable 618
+            AutoScale = false;
+#pragma warning restore 618
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = MinimizeBox = false;
         }
@@ -49,6 +53,8 @@ namespace Alririo.Empowering.Windows.Forms
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint, true);
             buttonClose.Size = new Size(20, 20);
             buttonClose.Text = "x";
+            buttonClose.Font = new Font("Arial", 8F);
+            buttonClose.Padding = Padding.Empty;
             buttonClose.FlatStyle = FlatStyle.Flat;
             buttonClose.Click += delegate { Close(); };
             Controls.Add(buttonClose);
@@ -72,6 +78,8 @@ namespace Alririo.Empowering.Windows.Forms
                 PictureBox picture = control as PictureBox;
                 if (picture != null && picture.Image != null)
                     e.Graphics.DrawImage(picture.Image, picture.Bounds);
+                else if (control is System.Windows.Forms.Label && control.AutoSize)
+                    TextRenderer.DrawText(e.Graphics, control.Text, control.Font, control.Location, control.ForeColor);
                 else if (control is System.Windows.Forms.Label)
                     TextRenderer.DrawText(e.Graphics, control.Text, control.Font, control.Bounds, control.ForeColor,
                         TextFormatFlags.WordBreak);

@@ -105,10 +105,20 @@ namespace ePerformance.Tests
                 Assert.EndsWith(" KB", Suite.Field<Control>(widget, "releasedMemSize").Text);
                 Assert.False(Suite.Field<Control>(widget, "label").Visible);
                 Assert.True(Suite.Field<Control>(widget, "optBtn").Enabled);
+            }
+        }
 
+        [Fact]
+        public void HidingReturnsToTheIntroduction()
+        {
+            using (ePerformanceWidget widget = show())
+            {
+                widget.expressOpt(null, EventArgs.Empty);
+                Assert.NotEqual("---", Suite.Field<Control>(widget, "releasedMemSize").Text);
                 widget.Hide();
                 Assert.True(Suite.Field<Control>(widget, "label").Visible);
-                Assert.False(Suite.Field<Control>(widget, "releasedDiskSize").Visible);
+                Assert.False(Suite.Field<Control>(widget, "releasedMemSize").Visible);
+                Assert.Equal("---", Suite.Field<Control>(widget, "releasedMemSize").Text);
                 Assert.Equal("---", Suite.Field<Control>(widget, "releasedDiskSize").Text);
             }
         }
