@@ -168,7 +168,7 @@ namespace ePerformance.Tests
         }
 
         [Fact]
-        public void DiskViewShowsTheSixKindsFromTheQuery()
+        public void DiskViewShowsTheSixKindsAndTheQueryRefreshesThem()
         {
             Suite.Service(true);
             Suite.ClearDisk();
@@ -189,6 +189,9 @@ namespace ePerformance.Tests
                     "labelRecentlyAccessedURLs", "labelSavedInternetPwds" }.Select(name => Suite.Field<Control>(disk, name)).ToArray();
                 Suite.Pump(() => labels.Select(label => label.Text).SequenceEqual(expected), 45000);
                 Assert.Equal(expected, labels.Select(label => label.Text).ToArray());
+
+                Suite.Write(Path.Combine(Suite.Cache, "Content", "more.html"), 1024);
+                Assert.True(Suite.Pump(() => labels[0].Text == FormattedString.SizeString(4096, SizeEnum.BestFit), 45000));
             }
         }
 
