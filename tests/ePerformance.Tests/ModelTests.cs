@@ -93,6 +93,7 @@ namespace ePerformance.Tests
             List<MemoryPresenterUpdateItem> seen = new List<MemoryPresenterUpdateItem>();
             presenter.MemoryPresenterUpdateEvent += (sender, item) => { lock (seen) seen.Add(item); };
             presenter.FreeMemory(false);
+            Suite.Stop(presenter);
             Assert.Contains(MemoryPresenterUpdateItem.EndOfFreeMemory, seen);
         }
 

@@ -156,11 +156,22 @@ namespace ePerformance.Tests
             return true;
         }
 
+        /// <summary>
+        /// Stops the presenter's refresh: a stopped test's models must not take the client
+        /// channel's name while the service is up.
+        /// </summary>
+        public static void Stop(ePerformance.Presenter.MemoryPresenter presenter)
+        {
+            Field<System.Timers.Timer>(presenter, "updateTimer").Stop();
+        }
+
         public static Form Show(Control control)
         {
             Form form = new Form();
             form.AutoSize = true;
             form.Controls.Add(control);
+            if (control is ePerformance.View.MainView)
+                form.Disposed += delegate { Stop(Field<ePerformance.Presenter.MemoryPresenter>(control, "memory")); };
             form.Show();
             Application.DoEvents();
             return form;

@@ -38,19 +38,23 @@ namespace ePerformance.Tests
             }
 
             /// <summary>
-            /// The (msg, wParam) of the client messages received so far.
+            /// The (msg, wParam) of the first client message received within two seconds, or null.
             /// </summary>
             public Tuple<long, long> Received()
             {
-                XSync(display, false);
                 IntPtr xevent = Marshal.AllocHGlobal(192);
                 try
                 {
-                    while (XPending(display) > 0)
+                    for (int wait = 0; wait < 2000; wait += 50)
                     {
-                        XNextEvent(display, xevent);
-                        if (Marshal.ReadInt32(xevent) == 33) // ClientMessage; data.l starts at 56
-                            return Tuple.Create(Marshal.ReadInt64(xevent, 56), Marshal.ReadInt64(xevent, 64));
+                        XSync(display, false);
+                        while (XPending(display) > 0)
+                        {
+                            XNextEvent(display, xevent);
+                            if (Marshal.ReadInt32(xevent) == 33) // ClientMessage; data.l starts at 56
+                                return Tuple.Create(Marshal.ReadInt64(xevent, 56), Marshal.ReadInt64(xevent, 64));
+                        }
+                        System.Threading.Thread.Sleep(50);
                     }
                     return null;
                 }
@@ -69,6 +73,7 @@ namespace ePerformance.Tests
         private static ePerformanceWidget show()
         {
             ePerformanceWidget widget = new ePerformanceWidget();
+            widget.Disposed += delegate { Suite.Stop(Suite.Field<MemoryPresenter>(widget, "memory")); };
             widget.Show();
             Application.DoEvents();
             return widget;
