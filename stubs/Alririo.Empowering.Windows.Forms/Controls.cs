@@ -108,7 +108,7 @@ namespace Alririo.Empowering.Windows.Forms
         /// <summary>
         /// The image of the current state, falling back to NormalImage.
         /// </summary>
-        public Image CurrentImage
+        private Image currentImage
         {
             get
             {
@@ -120,7 +120,7 @@ namespace Alririo.Empowering.Windows.Forms
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
         {
             e.Graphics.Clear(Parent != null ? Parent.BackColor : BackColor);
-            Image image = CurrentImage;
+            Image image = currentImage;
             if (image != null)
             {
                 if (Strechable)
