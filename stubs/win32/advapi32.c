@@ -1,17 +1,18 @@
 /* Stand-in for advapi32.dll's service control manager and user token calls on Linux, for Mono's
  * DllImport. The service database is a folder ($SCM_DIR, default $HOME/.scm) with a file a service
- * (display name, binary path, start type). A service runs while mono-service's lock file
- * /tmp/<binary file name>.lock names a live pid. Impersonation switches the effective user id. */
+ * (display name, binary path, start type). A service runs while a live process holds mono-service's
+ * lock on /tmp/<binary file name>.lock (found in /proc/locks, so no read right on the file is needed).
+ * Impersonation switches the effective user id. */
 #include "handles.h"
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <stdint.h>
 #include <errno.h>
-#include <signal.h>
 #include <unistd.h>
 #include <pwd.h>
 #include <sys/stat.h>
+#include <sys/sysmacros.h>
 
 typedef struct {
     uint32_t dwServiceType, dwCurrentState, dwControlsAccepted, dwWin32ExitCode,
@@ -112,16 +113,21 @@ int QueryServiceStatus(intptr_t h, SERVICE_STATUS *status)
         if (*p == '/' || *p == '\\')
             base = p + 1;
     snprintf(lock, sizeof lock, "/tmp/%s.lock", base);
-    long pid = 0;
-    f = fopen(lock, "r");
-    if (f) {
-        if (fscanf(f, "%ld", &pid) != 1)
-            pid = 0;
+    /* A held lock's line: "1: POSIX  ADVISORY  WRITE PID MAJOR:MINOR:INODE START END" (device in hex). */
+    int running = 0;
+    struct stat st;
+    char line[512];
+    unsigned int major_dev, minor_dev;
+    unsigned long inode;
+    if (stat(lock, &st) == 0 && (f = fopen("/proc/locks", "r"))) {
+        while (!running && fgets(line, sizeof line, f))
+            running = sscanf(line, "%*d: %*s %*s %*s %*d %x:%x:%lu", &major_dev, &minor_dev, &inode) == 3
+                && major_dev == major(st.st_dev) && minor_dev == minor(st.st_dev) && inode == st.st_ino;
         fclose(f);
     }
     memset(status, 0, sizeof *status);
     status->dwServiceType = 0x10; /* SERVICE_WIN32_OWN_PROCESS */
-    status->dwCurrentState = pid > 0 && (kill((pid_t)pid, 0) == 0 || errno == EPERM) ? 4 : 1; /* RUNNING : STOPPED */
+    status->dwCurrentState = running ? 4 : 1; /* RUNNING : STOPPED */
     return 1;
 }
 

@@ -1,7 +1,7 @@
 /* Stand-in for kernel32.dll (and wtsapi32.dll's WTSQueryUserToken) on Linux, for Mono's DllImport.
  * Memory figures come from /proc/meminfo, processes from /proc; drive C: is "/", a fixed drive.
- * SetProcessWorkingSetSize only checks its handle: Linux has no call that pages out another
- * process. The active console session is the owner of the X display named by $DISPLAY. */
+ * SetProcessWorkingSetSize(h, -1, -1) pages out the process's memory with process_madvise(MADV_PAGEOUT)
+ * over the ranges of /proc/PID/maps. The active console session is the owner of the X display named by $DISPLAY. */
 #include "handles.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -13,6 +13,9 @@
 #include <dirent.h>
 #include <signal.h>
 #include <sys/stat.h>
+#include <sys/syscall.h>
+#include <sys/uio.h>
+#include <sys/mman.h>
 
 #define MAX_HANDLES 4096
 static stub_handle table[MAX_HANDLES];
@@ -185,9 +188,43 @@ intptr_t OpenProcess(uint32_t access, int inherit, uint32_t pid)
     return stub_handle_new(H_PROCESS, pid, NULL);
 }
 
-int SetProcessWorkingSetSize(intptr_t h, intptr_t min, intptr_t max)
+#ifndef MADV_PAGEOUT
+#define MADV_PAGEOUT 21
+#endif
+
+/* (-1, -1) empties the working set: each mapped range is advised MADV_PAGEOUT, ranges the kernel
+ * refuses are skipped; FALSE when the process cannot be addressed at all. */
+int SetProcessWorkingSetSize(intptr_t h, int min, int max)
 {
-    return stub_handle_get(h, H_PROCESS) != NULL;
+    stub_handle *e = stub_handle_get(h, H_PROCESS);
+    if (!e)
+        return 0;
+    if (min != -1 || max != -1)
+        return 1;
+    char path[64], line[4096];
+    snprintf(path, sizeof path, "/proc/%ld/maps", e->value);
+    int pidfd = (int)syscall(SYS_pidfd_open, (pid_t)e->value, 0);
+    FILE *f = pidfd < 0 ? NULL : fopen(path, "r");
+    if (!f) {
+        if (pidfd >= 0)
+            close(pidfd);
+        errno = 5; /* ERROR_ACCESS_DENIED */
+        return 0;
+    }
+    int ok = 1;
+    unsigned long start, end;
+    while (ok && fgets(line, sizeof line, f)) {
+        if (sscanf(line, "%lx-%lx", &start, &end) != 2)
+            continue;
+        struct iovec range = { (void *)start, end - start };
+        if (syscall(SYS_process_madvise, pidfd, &range, 1, MADV_PAGEOUT, 0) < 0 && (errno == EPERM || errno == ESRCH))
+            ok = 0;
+    }
+    fclose(f);
+    close(pidfd);
+    if (!ok)
+        errno = 5; /* ERROR_ACCESS_DENIED */
+    return ok;
 }
 
 uint32_t GetLogicalDrives(void) { return 1u << 2; }

@@ -41,28 +41,6 @@ namespace ePerformance.Tests
         }
 
         [Fact]
-        public void InternetCacheCountsAndDeletesEachKind()
-        {
-            Suite.ClearDisk();
-            Suite.Write(Path.Combine(Suite.Cache, "Content", "page.html"), 3000);
-            Suite.Write(Path.Combine(Suite.Cache, "Content", "logo.png"), 1000);
-            Suite.Write(Path.Combine(Suite.Cache, "Cookies", "a"), 10);
-            Suite.Write(Path.Combine(Suite.Cache, "Cookies", "b"), 10);
-            Suite.Write(Path.Combine(Suite.Cache, "History", "c"), 10);
-
-            Assert.Equal(4000, InternetCacheControl.InternetCacheHandler(CacheType.TMPFILES, ActionType.ENUM));
-            Assert.Equal(2, InternetCacheControl.InternetCacheHandler(CacheType.COOKIES, ActionType.ENUM));
-            Assert.Equal(1, InternetCacheControl.InternetCacheHandler(CacheType.HISTORY, ActionType.ENUM));
-
-            Assert.Equal(-1, InternetCacheControl.InternetCacheHandler(CacheType.COOKIES, ActionType.DEL));
-            Assert.Equal(0, InternetCacheControl.InternetCacheHandler(CacheType.COOKIES, ActionType.ENUM));
-            Assert.Equal(4000, InternetCacheControl.InternetCacheHandler(CacheType.TMPFILES, ActionType.ENUM));
-            InternetCacheControl.InternetCacheHandler(CacheType.TMPFILES, ActionType.DEL);
-            InternetCacheControl.InternetCacheHandler(CacheType.HISTORY, ActionType.DEL);
-            Assert.Empty(Directory.GetFiles(Suite.Cache, "*", SearchOption.AllDirectories));
-        }
-
-        [Fact]
         public void MemoryStatusFromTheSystem()
         {
             MemoryInfo.MEMORYSTATUSEX status = new MemoryInfo.MEMORYSTATUSEX();

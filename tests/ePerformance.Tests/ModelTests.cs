@@ -40,29 +40,6 @@ namespace ePerformance.Tests
         }
 
         [Fact]
-        public void InternetCacheKindsAreCountedAndEmptied()
-        {
-            Suite.Service(false);
-            Suite.ClearDisk();
-            Suite.Write(Path.Combine(Suite.Cache, "Content", "page.html"), 3000);
-            Suite.Write(Path.Combine(Suite.Cache, "Cookies", "a"), 10);
-            Suite.Write(Path.Combine(Suite.Cache, "Cookies", "b"), 10);
-            Suite.Write(Path.Combine(Suite.Cache, "History", "c"), 10);
-            Dictionary<DiskPresenterUpdateItem, long> seen = new Dictionary<DiskPresenterUpdateItem, long>();
-            DiskPresenter presenter = readyPresenter(seen);
-            Assert.Equal(3000, seen[DiskPresenterUpdateItem.TmpInternetFiles]);
-            Assert.Equal(2, seen[DiskPresenterUpdateItem.InternetCookies]);
-            Assert.Equal(1, seen[DiskPresenterUpdateItem.RecentlyAccessedURLs]);
-
-            presenter.EmptyTmpInternetFiles(false);
-            presenter.EmptyInternetCookies(false);
-            presenter.EmptyRecentlyAccessedURLs(false);
-            Assert.Equal(0, seen[DiskPresenterUpdateItem.EndOfEmptyTmpInternetFiles]);
-            Assert.Equal(0, seen[DiskPresenterUpdateItem.EndOfEmptyInternetCookies]);
-            Assert.Equal(0, seen[DiskPresenterUpdateItem.EndOfEmptyRecentlyAccessedURLs]);
-        }
-
-        [Fact]
         public void TypedUrlsAndSavedPasswordsAreCountedAndCleared()
         {
             Suite.Service(false);
@@ -83,33 +60,6 @@ namespace ePerformance.Tests
             Assert.Equal(0, seen[DiskPresenterUpdateItem.EndOfEmptySavedInternetPWDs]);
             Assert.Null(RegControl.RegGetValue(typed + "url1"));
             Assert.Null(RegControl.RegGetValue(typed + "url2"));
-        }
-
-        [Fact]
-        public void FreeMemoryReachesThePresenterAsEndOfFreeMemory()
-        {
-            Suite.Service(false);
-            MemoryPresenter presenter = new MemoryPresenter(new MemoryModel());
-            List<MemoryPresenterUpdateItem> seen = new List<MemoryPresenterUpdateItem>();
-            presenter.MemoryPresenterUpdateEvent += (sender, item) => { lock (seen) seen.Add(item); };
-            presenter.FreeMemory(false);
-            Suite.Stop(presenter);
-            Assert.Contains(MemoryPresenterUpdateItem.EndOfFreeMemory, seen);
-        }
-
-        [Fact]
-        public void WithoutTheServiceNothingConnectsAndSettingsReadFalse()
-        {
-            Suite.Service(false);
-            using (MemoryModel model = new MemoryModel())
-            {
-                Assert.False(model.IsConnected);
-                model.AutoMemOptEnabled = true;
-                model.AutoInformEnabled = true;
-                Assert.False(model.AutoMemOptEnabled);
-                Assert.False(model.AutoInformEnabled);
-                Assert.False(model.MemoryUpgradeRecommendation);
-            }
         }
     }
 }

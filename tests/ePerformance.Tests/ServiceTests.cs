@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
+using System.Threading;
 using ePerformance.Library;
 using ePerformance.Model;
 using Xunit;
@@ -12,18 +13,10 @@ namespace ePerformance.Tests
     [Collection("suite")]
     public class ServiceTests
     {
-        private static int deadPid()
-        {
-            using (Process process = Process.Start("true"))
-            {
-                process.WaitForExit();
-                return process.Id;
-            }
-        }
-
         [Fact]
-        public void InstallRegistersAnAutoStartServiceThatRunsWhileItsLockHoldsALivePid()
+        public void InstallRegistersAnAutoStartServiceThatRunsWhileItsLockIsHeld()
         {
+            Suite.Service(false);
             string scm = Path.Combine(Suite.Home, "scm-install");
             string previous = Environment.GetEnvironmentVariable("SCM_DIR");
             Environment.SetEnvironmentVariable("SCM_DIR", scm);
@@ -36,10 +29,12 @@ namespace ePerformance.Tests
                 Assert.EndsWith("MemCheck.exe", record[1]);
                 Assert.Equal("2", record[2]);
 
-                File.WriteAllText(Suite.Lock, deadPid().ToString());
-                Assert.False(ServicesInfo.MemCheck.Active);
+                // A lock file left behind with no holder is a stopped service.
                 File.WriteAllText(Suite.Lock, Process.GetCurrentProcess().Id.ToString());
-                Assert.True(ServicesInfo.MemCheck.Active);
+                Assert.False(ServicesInfo.MemCheck.Active);
+                using (Suite.HoldLock(Suite.Lock))
+                    Assert.True(ServicesInfo.MemCheck.Active);
+                Assert.False(ServicesInfo.MemCheck.Active);
             }
             finally
             {
@@ -61,28 +56,35 @@ namespace ePerformance.Tests
         [Fact]
         public void MonoServiceRestoresTheHistoryServesAndSavesItOnStop()
         {
+            // mono-service takes its default lock and this process's TMPDIR, so the models find it
+            // as they find an installed service; the in-process one makes way.
+            Suite.StopService();
             string root = Path.Combine(Suite.Home, "mono-service");
-            Directory.CreateDirectory(Path.Combine(root, "tmp"));
+            Directory.CreateDirectory(root);
             string usg = Path.Combine(root, "MemCheck.usg");
-            string lockFile = Path.Combine(root, "lock");
             // One sample more than the history holds: the oldest (1) is dropped on restore.
-            File.WriteAllBytes(usg, new byte[] { 1 }.Concat(Enumerable.Repeat((byte)70, 10000)).ToArray());
+            File.WriteAllBytes(usg, new byte[] { 1 }.Concat(Enumerable.Repeat((byte)85, 10000)).ToArray());
 
-            ProcessStartInfo info = new ProcessStartInfo("mono-service", "-d:" + Suite.Bin + " -l:" + lockFile + " MemCheck.exe");
+            ProcessStartInfo info = new ProcessStartInfo("mono-service", "-d:" + Suite.Bin + " MemCheck.exe");
             info.UseShellExecute = false;
-            info.EnvironmentVariables["TMPDIR"] = Path.Combine(root, "tmp");
             info.EnvironmentVariables["SYSTEMDRIVE"] = root;
             Process.Start(info).WaitForExit();
-            Assert.True(Suite.Pump(() => File.Exists(Path.Combine(root, "tmp", "MemCheckv25")) && File.Exists(lockFile), 20000));
-
+            Assert.True(Suite.Pump(() => ServicesInfo.MemCheck.Active && File.Exists(Path.Combine(Suite.Temp, "MemCheckv25")), 20000));
             // mono-service takes SIGTERM once OnStart has returned; a stop sent before that ends it unsaved.
             System.Threading.Thread.Sleep(1000);
-            int pid = int.Parse(File.ReadAllText(lockFile).Trim());
+            using (MemoryModel model = new MemoryModel())
+                Assert.True(model.MemoryUpgradeRecommendation);
+
+            int pid = int.Parse(File.ReadAllText(Suite.Lock).Trim());
+            MemoryInfo.MEMORYSTATUSEX status = new MemoryInfo.MEMORYSTATUSEX();
+            MemoryInfo.GlobalMemoryStatusEx(ref status);
             Process.Start("kill", pid.ToString()).WaitForExit();
             Assert.True(Suite.Pump(() => !Directory.Exists("/proc/" + pid), 20000));
             byte[] saved = File.ReadAllBytes(usg);
             Assert.Equal(10000, saved.Length);
-            Assert.All(saved.Take(9999), sample => Assert.Equal(70, sample));
+            Assert.All(saved.Take(9999), sample => Assert.Equal(85, sample));
+            // The sample taken at start follows them.
+            Assert.InRange(saved[9999], status.dwMemoryLoad - 5, status.dwMemoryLoad + 5);
         }
 
         [Fact]
@@ -165,17 +167,39 @@ namespace ePerformance.Tests
         public void CustomCommandsAndPowerEvents()
         {
             TestService service = Suite.Service(true);
+            MemCheck.Service.MemCheck memCheck = Suite.Field<MemCheck.Service.MemCheck>(service, "memCheck");
             service.Command(230);
             Assert.Equal(1, RegControl.RegGetValue(Suite.Configuration + "AutoMemOpt"));
+            Assert.True(Suite.Field<Thread>(memCheck, "autoMemOptThread").IsAlive);
             service.Command(231);
             Assert.Equal(0, RegControl.RegGetValue(Suite.Configuration + "AutoMemOpt"));
+            Assert.Null(Suite.Field<Thread>(memCheck, "autoMemOptThread"));
             service.Command(235);
             Assert.Equal(1, RegControl.RegGetValue(Suite.Configuration + "AutoInform"));
             service.Command(236);
             Assert.Equal(0, RegControl.RegGetValue(Suite.Configuration + "AutoInform"));
-            service.Command(201);
+
+            using (Suite.PageHolder holder = new Suite.PageHolder())
+            {
+                int before = holder.ResidentFileKB;
+                service.Command(201);
+                Assert.InRange(holder.ResidentFileKB, 0, before / 4);
+            }
+            try
+            {
+                service.Command(240);
+                Assert.True(Suite.Pump(() => popups().Any()));
+            }
+            finally
+            {
+                foreach (int pid in popups())
+                    Process.GetProcessById(pid).Kill();
+            }
+
             Assert.True(service.Power(PowerBroadcastStatus.QuerySuspend));
+            Assert.Null(Suite.Field<Thread>(memCheck, "collectMemUsageThread"));
             Assert.True(service.Power(PowerBroadcastStatus.ResumeSuspend));
+            Assert.True(Suite.Field<Thread>(memCheck, "collectMemUsageThread").IsAlive);
         }
     }
 }

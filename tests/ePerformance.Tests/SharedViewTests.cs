@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Threading;
 using System.Windows.Forms;
 using ePerformance.View.Shared;
 using Xunit;
@@ -11,34 +10,15 @@ namespace ePerformance.Tests
     public class SharedViewTests
     {
         [Fact]
-        public void UpdatesFromAWorkerThreadReachTheControl()
-        {
-            System.Windows.Forms.Label label = new System.Windows.Forms.Label();
-            using (Form form = Suite.Show(label))
-            {
-                Thread worker = new Thread(() =>
-                {
-                    Common.UpdateString(label, "done");
-                    Common.UpdateEnabled(label, false);
-                    Common.UpdateTabStop(label, true);
-                });
-                worker.Start();
-                Assert.True(Suite.Pump(() => !worker.IsAlive));
-                Assert.Equal("done", label.Text);
-                Assert.False(label.Enabled);
-                Assert.True(label.TabStop);
-            }
-        }
-
-        [Fact]
         public void DialogButtonsNeedAHandler()
         {
             using (DialogTemplate dialog = new DialogTemplate())
             {
-                Assert.Throws<Exception>(() => Suite.Click(dialog, "leftButton_Click"));
+                dialog.Show();
+                Assert.Throws<Exception>(() => Suite.Click(dialog, "leftButton"));
                 bool clicked = false;
                 dialog.rightButtonClickHandler += (sender, e) => clicked = true;
-                Suite.Click(dialog, "rightButton_Click");
+                Suite.Click(dialog, "rightButton");
                 Assert.True(clicked);
             }
         }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.ServiceProcess;
 using System.Threading;
@@ -43,10 +44,13 @@ namespace ePerformance.Tests
         public const string Lock = "/tmp/MemCheck.exe.lock";
         public const string Configuration = @"HKLM\SOFTWARE\Alririo\Empowering Technology 2.5\Framework\Plugins\ePerformance\Configuration\";
         private static TestService service;
+        private static bool installed;
+        private static FileStream held;
 
         /// <summary>
-        /// Registers ePerfServ as "MemCheck.exe /i" does, starts the service in this process once
-        /// (its history: 1000 samples at 85% load) and makes the SCM stand-in report it running or not.
+        /// Registers ePerfServ as "MemCheck.exe /i" does, starts the service in this process (its
+        /// history: 1000 samples at 85% load) and makes the SCM stand-in report it running or not,
+        /// holding mono-service's lock as mono-service does.
         /// </summary>
         public static TestService Service(bool running)
         {
@@ -55,24 +59,55 @@ namespace ePerformance.Tests
             foreach (IChannel channel in ChannelServices.RegisteredChannels)
                 if (channel.ChannelName.StartsWith("ipc ePerformance client"))
                     ChannelServices.UnregisterChannel(channel);
-            if (service == null)
+            if (!installed)
             {
                 Assert.Equal(0, Run("MemCheck.exe", "/i"));
                 File.WriteAllBytes(new MemCheck.Service.MemCheck().DataBackupFile, Enumerable.Repeat((byte)85, 1000).ToArray());
+                installed = true;
+            }
+            if (service == null)
+            {
                 service = new TestService();
                 service.Start();
             }
-            if (running)
-                File.WriteAllText(Lock, Process.GetCurrentProcess().Id.ToString());
-            else
+            if (held != null)
+                held.Dispose();
+            held = running ? HoldLock(Lock) : null;
+            if (!running)
                 File.Delete(Lock);
             return service;
+        }
+
+        /// <summary>
+        /// Stops the in-process service, so another may serve MemCheckv25; the next Service call
+        /// starts a new one.
+        /// </summary>
+        public static void StopService()
+        {
+            Service(false).Stop();
+            RemotingServices.Disconnect(Field<MarshalByRefObject>(service, "memCheck"));
+            service = null;
+        }
+
+        /// <summary>
+        /// Writes this process's id to the file and locks it, as mono-service does with its lock file.
+        /// </summary>
+        public static FileStream HoldLock(string path)
+        {
+            FileStream file = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
+            byte[] pid = System.Text.Encoding.ASCII.GetBytes(Process.GetCurrentProcess().Id.ToString());
+            file.Write(pid, 0, pid.Length);
+            file.Flush();
+            file.Lock(0, pid.Length);
+            return file;
         }
 
         public void Dispose()
         {
             if (service != null)
                 service.Stop();
+            if (held != null)
+                held.Dispose();
             File.Delete(Lock);
         }
 
@@ -125,14 +160,21 @@ namespace ePerformance.Tests
         }
 
         /// <summary>
-        /// Calls an event handler as the designer wires it.
+        /// Clicks the target's button as the user does, so the designer's wiring is taken.
         /// </summary>
-        public static void Click(object target, string handler)
+        public static void Click(object target, string button)
         {
-            MethodInfo method = target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            Field<Button>(target, button).PerformClick();
+        }
+
+        /// <summary>
+        /// Raises a control's own event (OnClick, OnMouseDown ...) as the user's input does.
+        /// </summary>
+        public static void Raise(Control control, string method, EventArgs args)
+        {
             try
             {
-                method.Invoke(target, new object[] { null, EventArgs.Empty });
+                typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
             }
             catch (TargetInvocationException e)
             {
@@ -163,6 +205,44 @@ namespace ePerformance.Tests
         public static void Stop(ePerformance.Presenter.MemoryPresenter presenter)
         {
             Field<System.Timers.Timer>(presenter, "updateTimer").Stop();
+        }
+
+        /// <summary>
+        /// A process that has read a 32 MB file through a mapping and keeps it mapped.
+        /// </summary>
+        public sealed class PageHolder : IDisposable
+        {
+            private readonly Process process;
+
+            public PageHolder()
+            {
+                string file = Write(Path.Combine(Home, "pages.bin"), 32 << 20);
+                ProcessStartInfo info = new ProcessStartInfo("python3", "-c \"import mmap, sys, time; "
+                    + "f = open(sys.argv[1], 'rb'); m = mmap.mmap(f.fileno(), 0, access=mmap.ACCESS_READ); "
+                    + "sum(m[i] for i in range(0, len(m), 4096)); print(1, flush=True); time.sleep(600)\" " + file);
+                info.UseShellExecute = false;
+                info.RedirectStandardOutput = true;
+                process = Process.Start(info);
+                process.StandardOutput.ReadLine();
+            }
+
+            /// <summary>
+            /// Its resident file pages in kB (RssFile).
+            /// </summary>
+            public int ResidentFileKB
+            {
+                get
+                {
+                    string line = File.ReadAllLines("/proc/" + process.Id + "/status").First(l => l.StartsWith("RssFile:"));
+                    return int.Parse(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)[1]);
+                }
+            }
+
+            public void Dispose()
+            {
+                process.Kill();
+                process.Dispose();
+            }
         }
 
         public static Form Show(Control control)

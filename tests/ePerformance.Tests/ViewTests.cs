@@ -39,7 +39,7 @@ namespace ePerformance.Tests
             using (form)
             {
                 Assert.True(Suite.Pump(() => Suite.Field<DiskPresenter>(main, "disk").TmpSystemFilesSize > 0));
-                Suite.Click(express, "btnExecute_Click");
+                Suite.Click(express, "btnExecute");
                 Assert.Equal(FormattedString.SizeString(4000000, SizeEnum.MB), Suite.Field<Control>(express, "indicatorLabelReleasedDisk").Text);
                 Assert.EndsWith(" MB", Suite.Field<Control>(express, "indicatorLabelReleasedMem").Text);
                 Assert.True(Suite.Field<Control>(express, "btnExecute").Enabled);
@@ -56,7 +56,7 @@ namespace ePerformance.Tests
             {
                 ExpressView express = Suite.Field<ExpressView>(main, "expressView");
                 Assert.False(Suite.Field<MemoryView>(main, "memoryView").Visible);
-                Suite.Click(express, "advanceModeSwitch");
+                Suite.Click(express, "button1");
                 Assert.True(Suite.Field<MemoryView>(main, "memoryView").Visible);
                 Assert.True(Suite.Field<DiskView>(main, "diskView").Visible);
                 Assert.Equal("Hide", Suite.Field<Control>(express, "button1").Text);
@@ -66,14 +66,23 @@ namespace ePerformance.Tests
             {
                 MainView restarted = (MainView)again.Controls[0];
                 Assert.True(Suite.Field<DiskView>(restarted, "diskView").Visible);
-                Suite.Click(Suite.Field<ExpressView>(restarted, "expressView"), "advanceModeSwitch");
+                Suite.Click(Suite.Field<ExpressView>(restarted, "expressView"), "button1");
                 Assert.False(Suite.Field<DiskView>(restarted, "diskView").Visible);
                 Assert.Equal(0, RegControl.RegGetValue(AdvanceMode));
             }
         }
 
+        /// <summary>
+        /// A label's "N.NN MB (P%)" as { N.NN, P }.
+        /// </summary>
+        private static double[] figures(Control label)
+        {
+            string[] parts = label.Text.Split(' ');
+            return new[] { double.Parse(parts[0]), double.Parse(parts[2].Trim('(', '%', ')')) };
+        }
+
         [Fact]
-        public void MemoryFiguresRefreshEverySecond()
+        public void MemoryFiguresFollowTheSystemEverySecond()
         {
             Form form;
             MemoryView memory = Suite.Field<MemoryView>(show(true, out form), "memoryView");
@@ -81,25 +90,39 @@ namespace ePerformance.Tests
             {
                 Control used = Suite.Field<Control>(memory, "lblUsed");
                 Control free = Suite.Field<Control>(memory, "lblFree");
-                Assert.True(Suite.Pump(() => used.Text.Length > 0, 3000));
-                int usedPercent = int.Parse(used.Text.Split('(')[1].TrimEnd('%', ')'));
-                int freePercent = int.Parse(free.Text.Split('(')[1].TrimEnd('%', ')'));
-                Assert.Equal(100, usedPercent + freePercent);
-                Assert.Equal(usedPercent, Suite.Field<ProgressBar>(memory, "pgbMemory").Value);
+                // Used is /proc/meminfo's total less available, free the available, in MB and in percent.
+                Func<bool> followsTheSystem = () =>
+                {
+                    string[] meminfo = File.ReadAllLines("/proc/meminfo");
+                    Func<string, double> mb = key => double.Parse(meminfo.First(line => line.StartsWith(key)).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024;
+                    double total = mb("MemTotal:"), available = mb("MemAvailable:");
+                    double[] shownUsed = figures(used), shownFree = figures(free);
+                    return Math.Abs(shownUsed[0] - (total - available)) < 64 && Math.Abs(shownFree[0] - available) < 64
+                        && Math.Abs(shownUsed[1] - (total - available) * 100 / total) <= 2 && shownUsed[1] == Suite.Field<ProgressBar>(memory, "pgbMemory").Value;
+                };
+                Assert.True(Suite.Pump(() => used.Text.Length > 0 && followsTheSystem(), 3000));
+
+                double before = figures(used)[0];
+                byte[] block = new byte[512 << 20];
+                for (int i = 0; i < block.Length; i += 4096)
+                    block[i] = 1;
+                Assert.True(Suite.Pump(() => figures(used)[0] > before + 400 && followsTheSystem(), 5000));
+                GC.KeepAlive(block);
             }
         }
 
         [Fact]
-        public void OptimizeFreesMemory()
+        public void OptimizeTrimsTheProcesses()
         {
             Form form;
             MainView main = show(true, out form);
             using (form)
+            using (Suite.PageHolder holder = new Suite.PageHolder())
             {
-                bool freed = false;
-                Suite.Field<MemoryPresenter>(main, "memory").MemoryPresenterUpdateEvent += (sender, item) => freed |= item == MemoryPresenterUpdateItem.EndOfFreeMemory;
-                Suite.Click(Suite.Field<MemoryView>(main, "memoryView"), "btnOptimize_Click");
-                Assert.True(Suite.Pump(() => freed));
+                int before = holder.ResidentFileKB;
+                Assert.True(before > 30000);
+                Suite.Click(Suite.Field<MemoryView>(main, "memoryView"), "btnOptimize");
+                Assert.True(Suite.Pump(() => holder.ResidentFileKB < before / 4, 30000));
             }
         }
 
@@ -121,12 +144,15 @@ namespace ePerformance.Tests
             memory = Suite.Field<MemoryView>(show(true, out form), "memoryView");
             using (form)
             {
-                CheckBox inform = Suite.Field<CheckBox>(memory, "chkInform");
-                Assert.False(inform.Checked);
-                inform.Checked = true;
-                Assert.Equal(1, RegControl.RegGetValue(Suite.Configuration + "AutoInform"));
-                inform.Checked = false;
-                Assert.Equal(0, RegControl.RegGetValue(Suite.Configuration + "AutoInform"));
+                foreach (string[] box in new[] { new[] { "chkOpt", "AutoMemOpt" }, new[] { "chkInform", "AutoInform" } })
+                {
+                    CheckBox check = Suite.Field<CheckBox>(memory, box[0]);
+                    Assert.False(check.Checked);
+                    check.Checked = true;
+                    Assert.Equal(1, RegControl.RegGetValue(Suite.Configuration + box[1]));
+                    check.Checked = false;
+                    Assert.Equal(0, RegControl.RegGetValue(Suite.Configuration + box[1]));
+                }
             }
         }
 
@@ -149,11 +175,11 @@ namespace ePerformance.Tests
                     {
                         timer.Stop();
                         said = dialog.InfoText;
-                        Suite.Click(dialog, "DiskDialog_rightButtonClickHandler");
+                        Suite.Click(dialog, "rightButton");
                     }
                 };
                 timer.Start();
-                Suite.Click(memory, "btnCheck_Click");
+                Suite.Click(memory, "btnCheck");
                 return said;
             }
         }
@@ -210,13 +236,21 @@ namespace ePerformance.Tests
             {
                 Control clear = Suite.Field<Control>(disk, "buttonClear");
                 Assert.False(clear.Enabled);
+                foreach (string name in new[] { "checkBoxTmpInternetFiles", "checkBoxTmpSystemFiles", "checkBoxInternetCookies",
+                    "checkBoxRecycleBinFiles", "checkBoxRecntlyAccessedURLs", "checkBoxSavedInternetPwds" })
+                {
+                    CheckBox box = Suite.Field<CheckBox>(disk, name);
+                    box.Checked = true;
+                    Assert.True(clear.Enabled, name);
+                    box.Checked = false;
+                    Assert.False(clear.Enabled, name);
+                }
                 CheckBox[] boxes = new[] { "checkBoxTmpSystemFiles", "checkBoxInternetCookies", "checkBoxRecycleBinFiles" }
                     .Select(name => Suite.Field<CheckBox>(disk, name)).ToArray();
                 foreach (CheckBox box in boxes)
                     box.Checked = true;
-                Assert.True(clear.Enabled);
 
-                Suite.Click(disk, "buttonClear_Click");
+                Suite.Click(disk, "buttonClear");
                 Assert.True(Suite.Pump(() => !File.Exists(temp) && !File.Exists(cookie) && !File.Exists(trash)));
                 Assert.True(File.Exists(history));
                 Assert.All(boxes, box => Assert.False(box.Checked));

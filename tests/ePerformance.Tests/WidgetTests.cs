@@ -105,9 +105,16 @@ namespace ePerformance.Tests
             using (ePerformanceWidget widget = show())
             {
                 Assert.True(Suite.Pump(() => Suite.Field<DiskPresenter>(widget, "disk").TmpSystemFilesSize > 0));
-                widget.expressOpt(null, EventArgs.Empty);
+                Suite.Click(widget, "optBtn");
                 Assert.Equal(FormattedString.SizeString(4096, SizeEnum.KB), Suite.Field<Control>(widget, "releasedDiskSize").Text);
                 Assert.EndsWith(" KB", Suite.Field<Control>(widget, "releasedMemSize").Text);
+                // Each value stands after its label's text.
+                foreach (string name in new[] { "ReleasedMem", "ReleasedDisk" })
+                {
+                    Control label = Suite.Field<Control>(widget, "label" + name);
+                    Assert.InRange(Suite.Field<Control>(widget, char.ToLower(name[0]) + name.Substring(1) + "Size").Left - label.Left,
+                        TextRenderer.MeasureText(label.Text, label.Font).Width, 400);
+                }
                 Assert.False(Suite.Field<Control>(widget, "label").Visible);
                 Assert.True(Suite.Field<Control>(widget, "optBtn").Enabled);
             }
@@ -118,7 +125,7 @@ namespace ePerformance.Tests
         {
             using (ePerformanceWidget widget = show())
             {
-                widget.expressOpt(null, EventArgs.Empty);
+                Suite.Click(widget, "optBtn");
                 Assert.NotEqual("---", Suite.Field<Control>(widget, "releasedMemSize").Text);
                 widget.Hide();
                 Assert.True(Suite.Field<Control>(widget, "label").Visible);
@@ -135,9 +142,10 @@ namespace ePerformance.Tests
             using (ePerformanceWidget widget = show())
             {
                 Point start = widget.Location;
-                widget.mouseDownOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-                widget.mouseMoveOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 0, 30, 25, 0));
-                widget.callAP(null, EventArgs.Empty);
+                PictureBox icon = Suite.Field<PictureBox>(widget, "APIcon");
+                Suite.Raise(icon, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                Suite.Raise(icon, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 30, 25, 0));
+                Suite.Raise(icon, "OnClick", EventArgs.Empty);
                 Assert.Equal(new Point(start.X + 20, start.Y + 15), widget.Location);
                 Assert.Null(suite.Received());
             }
@@ -148,11 +156,12 @@ namespace ePerformance.Tests
         {
             using (ePerformanceWidget widget = show())
             {
-                widget.callAP(null, EventArgs.Empty);
+                PictureBox icon = Suite.Field<PictureBox>(widget, "APIcon");
+                Suite.Raise(icon, "OnClick", EventArgs.Empty);
                 using (SuiteWindow suite = new SuiteWindow())
                 {
-                    widget.mouseDownOnAPIcon(null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-                    widget.callAP(null, EventArgs.Empty);
+                    Suite.Raise(icon, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                    Suite.Raise(icon, "OnClick", EventArgs.Empty);
                     Assert.Equal(Tuple.Create(0x0903L, 5000L), suite.Received());
                 }
             }
