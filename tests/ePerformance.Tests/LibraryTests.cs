@@ -1,5 +1,4 @@
 using System.Collections;
-using System.IO;
 using ePerformance.Library;
 using Microsoft.Win32;
 using Xunit;

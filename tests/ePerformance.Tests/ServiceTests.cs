@@ -71,7 +71,7 @@ namespace ePerformance.Tests
             Process.Start(info).WaitForExit();
             Assert.True(Suite.Pump(() => ServicesInfo.MemCheck.Active && File.Exists(Path.Combine(Suite.Temp, "MemCheckv25")), 20000));
             // mono-service takes SIGTERM once OnStart has returned; a stop sent before that ends it unsaved.
-            System.Threading.Thread.Sleep(1000);
+            Thread.Sleep(1000);
             using (MemoryModel model = new MemoryModel())
                 Assert.True(model.MemoryUpgradeRecommendation);
 

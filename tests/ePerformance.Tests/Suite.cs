@@ -72,8 +72,10 @@ namespace ePerformance.Tests
             }
             if (held != null)
                 held.Dispose();
-            held = running ? HoldLock(Lock) : null;
-            if (!running)
+            held = null;
+            if (running)
+                held = HoldLock(Lock);
+            else
                 File.Delete(Lock);
             return service;
         }
