@@ -120,17 +120,17 @@ namespace ePerformance.Library
 
 			hADEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
 			
+			//如果传入的 buffer 太小，则 reAlloc一个大点的空间.
+			if (hADEnumHandle == IntPtr.Zero && structSize > capacity)
+			{
+				capacity = structSize;
+				buffer	=	Marshal.ReAllocHGlobal(buffer, (IntPtr)capacity);
+				// Fetch the first entry again into the larger buffer.
+				hADEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
+			}
+
 			if(hADEnumHandle != IntPtr.Zero)
 			{
-				//如果传入的 buffer 太小，则 reAlloc一个大点的空间.
-				if (structSize > capacity)
-				{
-					capacity = structSize;
-					buffer	=	Marshal.ReAllocHGlobal(buffer, (IntPtr)capacity);
-					// Fetch the first entry again into the larger buffer.
-					hADEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
-				}
-					
 				for(;;)
 				{
 					
@@ -205,10 +205,11 @@ namespace ePerformance.Library
 						else
 						{
 							// Any other failure is taken as a short buffer: grow to the reported
-							// size and retry once.
+							// size and retry once; a second failure ends the walk.
 							capacity = structSize;
 							buffer = Marshal.ReAllocHGlobal(buffer,(IntPtr)capacity);
-							FindNextUrlCacheEntry(hADEnumHandle, (IntPtr)buffer,ref structSize);
+							if (!FindNextUrlCacheEntry(hADEnumHandle, (IntPtr)buffer,ref structSize))
+								break;
 						}
 					}
 				}

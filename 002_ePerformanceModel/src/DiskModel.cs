@@ -320,9 +320,10 @@ namespace ePerformance.Model
             // -1 is treated as "no value" and is not passed on to listeners.
             if (value != -1)
             {
-                if (DiskModelUpdateEventHandler != null)
+                DiskModelUpdateEventHandler handler = DiskModelUpdateEventHandler;
+                if (handler != null)
                 {
-                    DiskModelUpdateEventHandler(item, value);
+                    handler(item, value);
                 }
             }
         }
@@ -376,33 +377,39 @@ namespace ePerformance.Model
                 return;
             }
             mutexRecycleBin.WaitOne();
-            string drive;
-            NativeAPI.DriveType driveType;
-            // false selects drive letters that are present in the logical drive mask.
-            char[] drives = getDrives(false);
-            if (drives != null)
+            try
             {
-                if (drives.Length > 0)
+                string drive;
+                NativeAPI.DriveType driveType;
+                // false selects drive letters that are present in the logical drive mask.
+                char[] drives = getDrives(false);
+                if (drives != null)
                 {
-                    foreach (char c in drives)
+                    if (drives.Length > 0)
                     {
-                        drive = string.Format("{0}:\\", c);
-                        driveType = NativeAPI.GetDriveType(drive);
-                        // Only fixed drives are emptied; removable, network and optical drives are
-                        // skipped.
-                        if (driveType == NativeAPI.DriveType.DRIVE_FIXED)
+                        foreach (char c in drives)
                         {
-                            // A drive is touched only when the service confirms it is not locked.
-                            // Without a service connection, nothing is emptied.
-                            if (memCheck != null && !memCheck.IsDriveLocked(string.Format(@"\\.\{0}:", c)))
+                            drive = string.Format("{0}:\\", c);
+                            driveType = NativeAPI.GetDriveType(drive);
+                            // Only fixed drives are emptied; removable, network and optical drives are
+                            // skipped.
+                            if (driveType == NativeAPI.DriveType.DRIVE_FIXED)
                             {
-                                RecycleBinControl.SHEmptyRecycleBin(UIntPtr.Zero, drive, SHERB_NOCONFIRMATION | SHERB_NOPROGRESSUI | SHERB_NOSOUND);
+                                // A drive is touched only when the service confirms it is not locked.
+                                // Without a service connection, nothing is emptied.
+                                if (memCheck != null && !memCheck.IsDriveLocked(string.Format(@"\\.\{0}:", c)))
+                                {
+                                    RecycleBinControl.SHEmptyRecycleBin(UIntPtr.Zero, drive, SHERB_NOCONFIRMATION | SHERB_NOPROGRESSUI | SHERB_NOSOUND);
+                                }
                             }
                         }
                     }
                 }
             }
-            mutexRecycleBin.ReleaseMutex();
+            finally
+            {
+                mutexRecycleBin.ReleaseMutex();
+            }
             updateValue(DiskModelUpdateItem.RecycleBinFinish);
         }
 
@@ -615,41 +622,44 @@ namespace ePerformance.Model
                     return returnValue;
                 }
                 mutexRecycleBin.WaitOne();
-                string drive;
-                NativeAPI.DriveType driveType;
-                char[] drives = getDrives(false);
-                if (drives != null)
+                try
                 {
-                    if (drives.Length > 0)
+                    string drive;
+                    NativeAPI.DriveType driveType;
+                    char[] drives = getDrives(false);
+                    if (drives != null)
                     {
-                        foreach (char c in drives)
+                        if (drives.Length > 0)
                         {
-                            drive = string.Format("{0}:\\", c);
-                            driveType = NativeAPI.GetDriveType(drive);
-                            if (driveType == NativeAPI.DriveType.DRIVE_FIXED)
+                            foreach (char c in drives)
                             {
-                                if (memCheck != null && !memCheck.IsDriveLocked(string.Format(@"\\.\{0}:", c)))
+                                drive = string.Format("{0}:\\", c);
+                                driveType = NativeAPI.GetDriveType(drive);
+                                if (driveType == NativeAPI.DriveType.DRIVE_FIXED)
                                 {
-                                    if (RecycleBinControl.SHQueryRecycleBin(drive, ref rb) == 0)
+                                    if (memCheck != null && !memCheck.IsDriveLocked(string.Format(@"\\.\{0}:", c)))
                                     {
-                                        // On 64-bit the size is rebuilt from halves of two fields.
-                                        // The low 32 bits of i64NumItems become the high word, and
-                                        // the high 32 bits of i64Size become the low word. For
-                                        // example, 0x1 and 0x10 give 0x100000010.
-                                        if (NativeAPI.IsWin64)
+                                        if (RecycleBinControl.SHQueryRecycleBin(drive, ref rb) == 0)
                                         {
-                                            // there has code defect when executing the shift in 64-bit windows 
-                                            // probably because of the overflow, but "/checked-" also cause the same problem
-                                            // however, prior to .net 2.0, /checked- is the default, but now it is /checked+, so change to the code below
-                                            // the size info should be calculated manually, otherwise it would be a negative value
-                                            ulong size = ((rb.i64NumItems & 0x00000000FFFFFFFF) << 32) | (((rb.i64Size) >> 32));
-                                            returnValue += (long)size;
-                                        }
-                                        else
-                                        {
-                                            // Sizes from all fixed, unlocked drives are summed. A
-                                            // drive whose query returns non-zero adds nothing.
-                                            returnValue += (long)(rb.i64Size);
+                                            // On 64-bit the size is rebuilt from halves of two fields.
+                                            // The low 32 bits of i64NumItems become the high word, and
+                                            // the high 32 bits of i64Size become the low word. For
+                                            // example, 0x1 and 0x10 give 0x100000010.
+                                            if (NativeAPI.IsWin64)
+                                            {
+                                                // there has code defect when executing the shift in 64-bit windows 
+                                                // probably because of the overflow, but "/checked-" also cause the same problem
+                                                // however, prior to .net 2.0, /checked- is the default, but now it is /checked+, so change to the code below
+                                                // the size info should be calculated manually, otherwise it would be a negative value
+                                                ulong size = ((rb.i64NumItems & 0x00000000FFFFFFFF) << 32) | (((rb.i64Size) >> 32));
+                                                returnValue += (long)size;
+                                            }
+                                            else
+                                            {
+                                                // Sizes from all fixed, unlocked drives are summed. A
+                                                // drive whose query returns non-zero adds nothing.
+                                                returnValue += (long)(rb.i64Size);
+                                            }
                                         }
                                     }
                                 }
@@ -657,7 +667,10 @@ namespace ePerformance.Model
                         }
                     }
                 }
-                mutexRecycleBin.ReleaseMutex();
+                finally
+                {
+                    mutexRecycleBin.ReleaseMutex();
+                }
                 return returnValue;
             }
         }

@@ -76,9 +76,10 @@ namespace ePerformance.Model
             {
                 memCheck.FreeMemory();
             }
-            if (MemoryModelUpdateEventHandler != null)
+            MemoryModelUpdateEventHandler handler = MemoryModelUpdateEventHandler;
+            if (handler != null)
             {
-                MemoryModelUpdateEventHandler(this, MemoryModelUpdateItem.EndOfFreeMemory);
+                handler(this, MemoryModelUpdateItem.EndOfFreeMemory);
             }
         }
 
@@ -168,9 +169,9 @@ namespace ePerformance.Model
 
         public bool IsConnected
         {
-            // Connection state is derived from AutoInformEnabled. Reading it can reconnect and
-            // raise ServiceConnected.
-            get { return AutoInformEnabled; }
+            // Reading AutoInformEnabled first can reconnect and raise ServiceConnected; connected
+            // means the service object is held, whatever the setting.
+            get { return AutoInformEnabled | memCheck != null; }
         }
 
         public bool MemoryUpgradeRecommendation
@@ -220,13 +221,14 @@ namespace ePerformance.Model
         }
 
         /// <summary>
-        /// Unregisters the channel. The field is not cleared.
+        /// Unregisters the channel once. Later calls do nothing because the field is cleared.
         /// </summary>
         public void Dispose()
         {
             if (m_TcpChan != null)
             {
                 ChannelServices.UnregisterChannel(m_TcpChan);
+                m_TcpChan = null;
             }
         }
 

@@ -60,6 +60,10 @@ namespace ePerformance.View
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                disk.DiskPresenterUpdateEvent -= new DiskPresenterUpdateEventHandler(disk_DiskPresenterUpdateEvent);
+            }
             base.Dispose(disposing);
         }
 
@@ -354,9 +358,9 @@ namespace ePerformance.View
             // attach disk presenter update event handler
             disk.AttachUpdateEvent(new DiskPresenterUpdateEventHandler(disk_DiskPresenterUpdateEvent));
 
-            // Sets the resource culture to the current thread's culture, so the Record suffix in
+            // Sets the resource culture to the current thread's UI culture, so the Record suffix in
             // update labels matches the UI language.
-            stringsResources.Culture = Thread.CurrentThread.CurrentCulture;
+            stringsResources.Culture = Thread.CurrentThread.CurrentUICulture;
         }
 
 

@@ -112,8 +112,8 @@ namespace ePerformance.View
             // during start-up. Without a stored value the mode is off.
             advanceModeEnabled = RegControl.GetBoolRegistryConfig(advanceModeRegistry, false);
 
-            // Resource strings follow the current thread culture.
-            stringsResources.Culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            // Resource strings follow the current thread's UI culture.
+            stringsResources.Culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
             if (!AdvanceModeEnabled)
             {
                 Common.UpdateString(this.button1, stringsResources.Show);
@@ -238,6 +238,11 @@ namespace ePerformance.View
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();
+            }
+            if (disposing)
+            {
+                memory.MemoryPresenterUpdateEvent -= new MemoryPresenterUpdateEventHandler(memory_MemoryPresenterUpdateEvent);
+                disk.DiskPresenterUpdateEvent -= new DiskPresenterUpdateEventHandler(disk_DiskPresenterUpdateEvent);
             }
             base.Dispose(disposing);
         }
@@ -438,8 +443,9 @@ namespace ePerformance.View
 
         private void ExpressView_VisibleChanged(object sender, EventArgs e)
         {
-            // Hiding the control clears the result display and all baselines. Updates that arrive
-            // after this are ignored until Execute is clicked again.
+            // Hiding the control clears the result display and all baselines and ends the run, so
+            // Execute comes back. Updates that arrive after this are ignored until Execute is
+            // clicked again.
             if (!this.Visible)
             {
                 labelReleasedMem.Visible = labelReleasedDisk.Visible = false;
@@ -453,6 +459,9 @@ namespace ePerformance.View
                 previousRecycleBin = 0;
 
                 currentFreedDiskSpace = 0;
+                accessControl = 0;
+                Common.UpdateEnabled(btnExecute, true);
+                Common.UpdateTabStop(button1, true);
             }
         }
 

@@ -39,6 +39,10 @@ namespace ePerformance.View
             {
                 this.components.Dispose();
             }
+            if (disposing)
+            {
+                this.memory.MemoryPresenterUpdateEvent -= new MemoryPresenterUpdateEventHandler(this.memory_MemoryPresenterUpdateEvent);
+            }
             base.Dispose(disposing);
         }
 
@@ -310,6 +314,7 @@ namespace ePerformance.View
                 dialog1.InfoText = ePerformance.View.Resources.stringsResources.NoNeedMemoryUpgrade;
             }
             dialog1.ShowDialog(this);
+            dialog1.Dispose();
         }
 
         /// <summary>

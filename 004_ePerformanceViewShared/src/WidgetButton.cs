@@ -40,6 +40,8 @@ namespace ePerformance.View.Shared
 	        // The 500-pixel layout width lets longer text wrap, so the measured height can grow
 	        // past one line.
 	        SizeF size = g.MeasureString(t, this.Font, 500, format);
+            format.Dispose();
+            g.Dispose();
             return size;
         }
 
@@ -164,6 +166,7 @@ namespace ePerformance.View.Shared
 
             tb.Dispose();
             fontBrush.Dispose();
+            format.Dispose();
             return;
         }
 
@@ -205,6 +208,7 @@ namespace ePerformance.View.Shared
                 region.Exclude(new Rectangle(this.Width - 1, this.Height - 1, 1, 1));
                 this.Region = region;
             }
+            base.OnSizeChanged(e);
             this.Refresh();
             this.RecreateHandle();
         }
@@ -215,6 +219,7 @@ namespace ePerformance.View.Shared
         /// <param name="e">Event arguments.</param>
         protected override void OnMove(EventArgs e)
         {
+            base.OnMove(e);
             this.RecreateHandle();
         }
 

@@ -208,7 +208,8 @@ namespace ePerformance.Presenter
         {
             // The handler is added even when the disk is not ready. In that case no current values
             // are posted, and the handler waits for timer or model events.
-            this.panelUpdateEvent += h;
+            lock (this)
+            {   this.panelUpdateEvent += h;   }
 
             // check if there are handler we've just attached and disk ready            
             if (this.panelUpdateEvent != null)
@@ -303,9 +304,10 @@ namespace ePerformance.Presenter
             }
             // The event is raised outside the lock, so a handler that calls back into the
             // presenter does not run while the lock is held.
-            if (value != -1 && this.panelUpdateEvent != null)
+            DiskPresenterUpdateEventHandler handler = this.panelUpdateEvent;
+            if (value != -1 && handler != null)
             {
-                this.panelUpdateEvent(item, value);
+                handler(item, value);
             }
         }
 

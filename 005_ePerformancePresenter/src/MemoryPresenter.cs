@@ -200,9 +200,10 @@ namespace ePerformance.Presenter
                 {
                     // The resend is retried on each tick until a handler exists, and then it
                     // happens exactly once.
-                    if (panelReadyEvent != null)
+                    System.EventHandler readyHandler = panelReadyEvent;
+                    if (readyHandler != null)
                     {
-                        panelReadyEvent(this, new EventArgs());
+                        readyHandler(this, new EventArgs());
                         shouldResendReady = false;
                     }
                 }
@@ -211,11 +212,12 @@ namespace ePerformance.Presenter
             }
 
             //keep refreshing
-            if (panelUpdateEvent != null)
+            MemoryPresenterUpdateEventHandler updateHandler = panelUpdateEvent;
+            if (updateHandler != null)
             {
                 // Raised on every tick regardless of connection state, so a subscriber may read
                 // AvailPhysicalMemory before the service is ready.
-                this.panelUpdateEvent(this, 
+                updateHandler(this, 
                     MemoryPresenterUpdateItem.MemoryUsageChange);
             }
         }

@@ -88,7 +88,7 @@ namespace ePerformance.Widget
                 this.disk = diskPresenter; // Presenters's reference
 
             // Begin : Multilang Text
-            stringsResources.Culture = Thread.CurrentThread.CurrentCulture;
+            stringsResources.Culture = Thread.CurrentThread.CurrentUICulture;
             // End
 
             this.labelReleasedMem.Font = new Font("Arial", 12F, FontStyle.Regular, GraphicsUnit.Pixel);
@@ -216,6 +216,7 @@ namespace ePerformance.Widget
 
         protected override void OnVisibleChanged(EventArgs e)
         {
+            base.OnVisibleChanged(e);
             resetAllControlsPosSize();
 
             // Hiding the panel returns it to the introduction state and zeros every snapshot, so

@@ -141,11 +141,11 @@ namespace MemCheck.Service
             {
                 // Only the create-service right is requested from the SCM.
                 handle = OpenSCManager(null, null, SC_MANAGER_CREATE_SERVICE);
-                if (handle.ToInt32() > 0)
+                if (handle.ToInt64() > 0)
                 {
                     // Commas become NUL, turning a comma-separated dependency list into the
-                    // NUL-separated form CreateService reads.
-                    char[] depend = dependency.ToCharArray();
+                    // NUL-separated, double-NUL-terminated form CreateService reads.
+                    char[] depend = (dependency + "\0\0").ToCharArray();
                     for (int i = 0; i < depend.Length; i++)
                     {
                         if (depend[i] == ',')
@@ -154,11 +154,14 @@ namespace MemCheck.Service
 
                     // Registers an own-process, auto-start service whose binary is exeName in this
                     // executable's folder. A null start name runs it as LocalSystem. Exceptions
-                    // are swallowed, and the SCM handle is closed below either way.
-                    CreateService(handle, serviceName, displayName,
+                    // are swallowed, and the SCM handle is closed below either way; the new
+                    // service's handle is closed at once.
+                    IntPtr service = CreateService(handle, serviceName, displayName,
                       SERVICE_ALL_ACCESS, SERVICE_WIN32_OWN_PROCESS, SERVICE_AUTO_START,
                       SERVICE_ERROR_NORMAL, Application.StartupPath + "\\" + exeName, null, 0,
                       depend, null, string.Empty);
+                    if (!service.Equals(IntPtr.Zero))
+                        CloseServiceHandle(service);
                 }
             }
             catch { }
@@ -204,14 +207,15 @@ namespace MemCheck.Service
                     // Write access on the SCM and DELETE on the service are the rights used to
                     // remove it.
                     handle = OpenSCManager(null, null, GENERIC_WRITE);
-                    if (handle.ToInt32() > 0)
+                    if (handle.ToInt64() > 0)
                     {
                         IntPtr s = OpenService(handle, serviceName, DELETE);
-                        if (s.ToInt32() > 0)
+                        if (s.ToInt64() > 0)
                         {
-                            // Returns early after closing the SCM handle, which skips the close
+                            // Returns early after closing both handles, which skips the close
                             // below.
                             DeleteService(s);
+                            CloseServiceHandle(s);
                             CloseServiceHandle(handle);
                             return;
                         }

@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting;
 using System.ServiceProcess;
 using System.Threading;
+using System.Threading.Tasks;
 using ePerformance.Library;
 using ePerformance.Model;
 using Xunit;
@@ -90,7 +92,7 @@ namespace ePerformance.Tests
         [Fact]
         public void ModelsReachTheServiceOverIpc()
         {
-            Suite.Service(true);
+            TestService service = Suite.Service(true);
             using (MemoryModel model = new MemoryModel())
             {
                 model.AutoMemOptEnabled = true;
@@ -102,6 +104,7 @@ namespace ePerformance.Tests
                 Assert.Equal(1, RegControl.RegGetValue(Suite.Configuration + "AutoInform"));
                 model.AutoInformEnabled = false;
                 Assert.False(model.AutoInformEnabled);
+                Assert.True(model.IsConnected);
                 Assert.True(model.MemoryUpgradeRecommendation);
                 model.FreePhysicallMemory(false);
             }
@@ -114,7 +117,13 @@ namespace ePerformance.Tests
                 Assert.Equal(5000, disk.RecycleBinSize);
                 disk.EmptyRecycleBin(false);
                 Assert.Equal(0, disk.RecycleBinSize);
+
+                // A remote call that fails leaves the recycle bin free for the next query.
+                RemotingServices.Disconnect(Suite.Field<MarshalByRefObject>(service, "memCheck"));
+                Assert.ThrowsAny<Exception>(() => disk.RecycleBinSize);
+                Assert.True(Task.Run(() => { try { return disk.RecycleBinSize; } catch (Exception) { return -1; } }).Wait(5000));
             }
+            Suite.StopService();
         }
 
         [Fact]

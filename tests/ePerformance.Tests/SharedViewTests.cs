@@ -28,8 +28,13 @@ namespace ePerformance.Tests
         {
             using (WidgetButton button = new WidgetButton())
             {
+                int resized = 0, moved = 0;
+                button.Resize += delegate { resized++; };
+                button.Move += delegate { moved++; };
                 button.Size = new Size(1, 1);
                 Assert.Equal(new Size(10, 24), button.Size);
+                button.Location = new Point(5, 5);
+                Assert.True(resized > 0 && moved > 0);
             }
         }
     }

@@ -44,6 +44,14 @@ namespace ePerformance.Tests
                 Assert.EndsWith(" MB", Suite.Field<Control>(express, "indicatorLabelReleasedMem").Text);
                 Assert.True(Suite.Field<Control>(express, "btnExecute").Enabled);
                 Assert.False(File.Exists(Path.Combine(Suite.Temp, "a.tmp")));
+
+                // Hidden before all four results are in, it is ready for the next run when shown.
+                DiskPresenterUpdateEventHandler hide = (item, value) => { if (item == DiskPresenterUpdateItem.EndOfEmptyTmpInternetFiles) express.Hide(); };
+                Suite.Field<DiskPresenter>(main, "disk").DiskPresenterUpdateEvent += hide;
+                Suite.Click(express, "btnExecute");
+                Suite.Field<DiskPresenter>(main, "disk").DiskPresenterUpdateEvent -= hide;
+                express.Show();
+                Assert.True(Suite.Field<Control>(express, "btnExecute").Enabled);
             }
         }
 

@@ -127,7 +127,10 @@ namespace ePerformance.Tests
             {
                 Suite.Click(widget, "optBtn");
                 Assert.NotEqual("---", Suite.Field<Control>(widget, "releasedMemSize").Text);
+                bool told = false;
+                widget.VisibleChanged += delegate { told = !widget.Visible; };
                 widget.Hide();
+                Assert.True(told);
                 Assert.True(Suite.Field<Control>(widget, "label").Visible);
                 Assert.False(Suite.Field<Control>(widget, "releasedMemSize").Visible);
                 Assert.Equal("---", Suite.Field<Control>(widget, "releasedMemSize").Text);
