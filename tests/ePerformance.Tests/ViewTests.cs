@@ -36,9 +36,10 @@ namespace ePerformance.Tests
             Form form;
             MainView main = show(false, out form);
             ExpressView express = Suite.Field<ExpressView>(main, "expressView");
+            DiskPresenter disk = Suite.Field<DiskPresenter>(main, "disk");
             using (form)
             {
-                Assert.True(Suite.Pump(() => Suite.Field<DiskPresenter>(main, "disk").TmpSystemFilesSize > 0));
+                Assert.True(Suite.Pump(() => disk.TmpSystemFilesSize > 0));
                 Suite.Click(express, "btnExecute");
                 Assert.Equal(FormattedString.SizeString(4000000, SizeEnum.MB), Suite.Field<Control>(express, "indicatorLabelReleasedDisk").Text);
                 Assert.EndsWith(" MB", Suite.Field<Control>(express, "indicatorLabelReleasedMem").Text);
@@ -47,9 +48,9 @@ namespace ePerformance.Tests
 
                 // Hidden before all four results are in, it is ready for the next run when shown.
                 DiskPresenterUpdateEventHandler hide = (item, value) => { if (item == DiskPresenterUpdateItem.EndOfEmptyTmpInternetFiles) express.Hide(); };
-                Suite.Field<DiskPresenter>(main, "disk").DiskPresenterUpdateEvent += hide;
+                disk.DiskPresenterUpdateEvent += hide;
                 Suite.Click(express, "btnExecute");
-                Suite.Field<DiskPresenter>(main, "disk").DiskPresenterUpdateEvent -= hide;
+                disk.DiskPresenterUpdateEvent -= hide;
                 express.Show();
                 Assert.True(Suite.Field<Control>(express, "btnExecute").Enabled);
             }
