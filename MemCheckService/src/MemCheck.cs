@@ -81,12 +81,12 @@ namespace MemCheck.Service
                 {
                     // Falls back to the system drive root when BaseFolder is absent or cannot be
                     // converted to a string.
-                    object uninstallInvoke = RegControl.RegGetValue(string.Format("{0}BaseFolder", frameworkRegisty));
-                    if (uninstallInvoke != null)
+                    object baseFolder = RegControl.RegGetValue(string.Format("{0}BaseFolder", frameworkRegisty));
+                    if (baseFolder != null)
                     {
                         try
                         {
-                            dataBackupFile = Convert.ToString(uninstallInvoke)
+                            dataBackupFile = Convert.ToString(baseFolder)
                                 + "\\ePerformance\\MemCheck.usg";
                         }
                         catch

@@ -71,12 +71,12 @@ namespace MemCheck.Service
          props["connectionTimeout"] = 500;
          props["authorizedGroup"] = ImpersonateUser.GetNameByWellKnownSidType(WellKnownSidType.BuiltinUsersSid);
 
-         BinaryServerFormatterSinkProvider sink = new BinaryServerFormatterSinkProvider();
-         sink.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
+         BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+         serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
          BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
 
-         channel = new IpcChannel(props, clientProvider, sink);
+         channel = new IpcChannel(props, clientProvider, serverProvider);
       }
 
       protected override void OnStart(string[] args)

@@ -92,7 +92,7 @@ namespace ePerformance.Library
 			int structSize = 0;
 			int capacity = 1024*4;
 			IntPtr buffer = IntPtr.Zero;
-			IntPtr hADEnumHandle = IntPtr.Zero;
+			IntPtr hEnumHandle = IntPtr.Zero;
 			INTERNET_CACHE_ENTRY_INFO ICEInfo;
 			// Only ENUM adds to this, so other actions return -1.
 			long rtn = action == ActionType.ENUM ? 0 : -1;
@@ -118,18 +118,18 @@ namespace ePerformance.Library
 			structSize = capacity;
 			buffer = Marshal.AllocHGlobal(capacity);
 
-			hADEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
+			hEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
 			
 			//如果传入的 buffer 太小，则 reAlloc一个大点的空间.
-			if (hADEnumHandle == IntPtr.Zero && structSize > capacity)
+			if (hEnumHandle == IntPtr.Zero && structSize > capacity)
 			{
 				capacity = structSize;
 				buffer	=	Marshal.ReAllocHGlobal(buffer, (IntPtr)capacity);
 				// Fetch the first entry again into the larger buffer.
-				hADEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
+				hEnumHandle= FindFirstUrlCacheEntry(strFlag, buffer, ref structSize);
 			}
 
-			if(hADEnumHandle != IntPtr.Zero)
+			if(hEnumHandle != IntPtr.Zero)
 			{
 				for(;;)
 				{
@@ -196,7 +196,7 @@ namespace ePerformance.Library
 					// The previous call overwrote structSize, so restore the real capacity.
 					structSize = capacity;
 					
-					if (! FindNextUrlCacheEntry(hADEnumHandle, buffer, ref structSize))
+					if (! FindNextUrlCacheEntry(hEnumHandle, buffer, ref structSize))
 					{
 						if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
 						{
@@ -208,13 +208,13 @@ namespace ePerformance.Library
 							// size and retry once; a second failure ends the walk.
 							capacity = structSize;
 							buffer = Marshal.ReAllocHGlobal(buffer,(IntPtr)capacity);
-							if (!FindNextUrlCacheEntry(hADEnumHandle, (IntPtr)buffer,ref structSize))
+							if (!FindNextUrlCacheEntry(hEnumHandle, (IntPtr)buffer,ref structSize))
 								break;
 						}
 					}
 				}
 				
-				FindCloseUrlCache(hADEnumHandle);
+				FindCloseUrlCache(hEnumHandle);
 			}
 
 			// Freed on every path, including when the first lookup failed.

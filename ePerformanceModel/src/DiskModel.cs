@@ -57,7 +57,7 @@ namespace ePerformance.Model
         /// Null when the MemCheck service is absent, inactive or the channel could not be
         /// registered. Dispose only unregisters when it is non-null.
         /// </summary>
-        private IpcChannel m_TcpChan = null;
+        private IpcChannel m_IpcChan = null;
         /// <summary>
         /// Stays null when the connection fails. Recycle bin size and emptying then skip every
         /// drive.
@@ -128,22 +128,22 @@ namespace ePerformance.Model
                 // The SID is translated to a local account name so the name matches the system
                 // language; only Administrators may connect to this channel.
                 properties["authorizedGroup"] = sid.Translate(typeof(NTAccount)).ToString();
-                BinaryServerFormatterSinkProvider x = new BinaryServerFormatterSinkProvider();
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
                 // Low filter level limits which types the server sink will deserialize from
                 // incoming messages.
-                x.TypeFilterLevel = TypeFilterLevel.Low;
-                BinaryClientFormatterSinkProvider y = new BinaryClientFormatterSinkProvider();
-                m_TcpChan = new IpcChannel(properties, y, x);
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
+                BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
+                m_IpcChan = new IpcChannel(properties, clientProvider, serverProvider);
                 try
                 {
-                    ChannelServices.RegisterChannel(m_TcpChan, (object)m_TcpChan is ISecurableChannel);
+                    ChannelServices.RegisterChannel(m_IpcChan, (object)m_IpcChan is ISecurableChannel);
                     memCheck = (MemCheck.Interface.IMemCheck)(Activator.GetObject(typeof(MemCheck.Interface.IMemCheck), "ipc://MemCheckv25/MemCheck"));
                 }
                 catch
                 {
                     // On failure the channel is dropped and memCheck stays null. Callers treat
                     // that as "service not available".
-                    m_TcpChan = null;
+                    m_IpcChan = null;
                 }
             }
         }
@@ -840,10 +840,10 @@ namespace ePerformance.Model
         /// </summary>
         public void Dispose()
         {
-            if (m_TcpChan != null)
+            if (m_IpcChan != null)
             {
-                ChannelServices.UnregisterChannel(m_TcpChan);
-                m_TcpChan = null;
+                ChannelServices.UnregisterChannel(m_IpcChan);
+                m_IpcChan = null;
             }
         }
 

@@ -18,7 +18,7 @@ namespace ePerformance.Model
     {
         private MemoryInfo.MEMORYSTATUSEX memInfo = new MemoryInfo.MEMORYSTATUSEX();
         private long totalPhysicalMemory = -1;
-        private IpcChannel m_TcpChan;
+        private IpcChannel m_IpcChan;
         private MemCheck.Interface.IMemCheck memCheck = null;
         private bool serviceready = false;
         private MemoryModelUpdateEventHandler MemoryModelUpdateEventHandler = null;
@@ -50,18 +50,18 @@ namespace ePerformance.Model
                 properties["connectionTimeout"] = 500;
                 SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
                 properties["authorizedGroup"] = sid.Translate(typeof(NTAccount)).ToString();
-                BinaryServerFormatterSinkProvider x = new BinaryServerFormatterSinkProvider();
-                x.TypeFilterLevel = TypeFilterLevel.Low;
-                BinaryClientFormatterSinkProvider y = new BinaryClientFormatterSinkProvider();
-                m_TcpChan = new IpcChannel(properties, y, x);
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
+                BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
+                m_IpcChan = new IpcChannel(properties, clientProvider, serverProvider);
                 try
                 {
-                    ChannelServices.RegisterChannel(m_TcpChan, (object)m_TcpChan is ISecurableChannel);
+                    ChannelServices.RegisterChannel(m_IpcChan, (object)m_IpcChan is ISecurableChannel);
                     memCheck = (MemCheck.Interface.IMemCheck)(Activator.GetObject(typeof(MemCheck.Interface.IMemCheck), "ipc://MemCheckv25/MemCheck"));
                 }
                 catch
                 {
-                    m_TcpChan = null;
+                    m_IpcChan = null;
                 }
             }
         }
@@ -225,10 +225,10 @@ namespace ePerformance.Model
         /// </summary>
         public void Dispose()
         {
-            if (m_TcpChan != null)
+            if (m_IpcChan != null)
             {
-                ChannelServices.UnregisterChannel(m_TcpChan);
-                m_TcpChan = null;
+                ChannelServices.UnregisterChannel(m_IpcChan);
+                m_IpcChan = null;
             }
         }
 

@@ -152,12 +152,12 @@ namespace ePerformance.Presenter
         {
             get
             {
-                bool boolean;
+                bool started;
 
                 //lock read
                 lock (this)
-                {   boolean = this._queryStarted;   }
-                return boolean;
+                {   started = this._queryStarted;   }
+                return started;
             }
 
             set

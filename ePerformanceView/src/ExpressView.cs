@@ -129,10 +129,10 @@ namespace ePerformance.View
             // A run finishes after four updates: one from memory and one from each of the three
             // disk clean-ups. Only then are the counters reset and the controls re-enabled, so a
             // fifth or missing update leaves the Execute button disabled.
-            if (accessControl.Equals(4))
+            if (finishedUpdates.Equals(4))
             {
                 freedMemory = currentFreedDiskSpace = 0;
-                accessControl = 0;
+                finishedUpdates = 0;
                 Common.UpdateEnabled(btnExecute, true);
                 Common.UpdateTabStop(button1, true);
             }
@@ -157,7 +157,7 @@ namespace ePerformance.View
                             if (freedMemory < 0)
                                 freedMemory = 0;
                             Common.UpdateString(indicatorLabelReleasedMem, FormattedString.SizeString(freedMemory, SizeEnum.MB));
-                            accessControl++;
+                            finishedUpdates++;
                             checkEnableExecuteButtonOrNot();
                             displayMutex.ReleaseMutex();
                             break;
@@ -200,7 +200,7 @@ namespace ePerformance.View
                 }
 
                 Common.UpdateString(indicatorLabelReleasedDisk, FormattedString.SizeString(currentFreedDiskSpace, SizeEnum.MB));
-                accessControl++;
+                finishedUpdates++;
                 checkEnableExecuteButtonOrNot();
                 displayMutex.ReleaseMutex();
             }
@@ -218,7 +218,7 @@ namespace ePerformance.View
 
         private long currentFreedDiskSpace = 0;
 
-        private int accessControl = 0;
+        private int finishedUpdates = 0;
 
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Label label1;
@@ -459,7 +459,7 @@ namespace ePerformance.View
                 previousRecycleBin = 0;
 
                 currentFreedDiskSpace = 0;
-                accessControl = 0;
+                finishedUpdates = 0;
                 Common.UpdateEnabled(btnExecute, true);
                 Common.UpdateTabStop(button1, true);
             }

@@ -48,7 +48,7 @@ namespace ePerformance.View
 
         private void InitializeComponent()
         {
-            ComponentResourceManager manager1 = new ComponentResourceManager(typeof(MemoryView));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(MemoryView));
             this.lineBottom = new System.Windows.Forms.Panel();
             this.lineTop = new System.Windows.Forms.Panel();
             this.lblTitle1 = new Alririo.Empowering.Windows.Forms.Label();
@@ -67,14 +67,14 @@ namespace ePerformance.View
             this.lblFree = new Alririo.Empowering.Windows.Forms.ValueLabel();
             base.SuspendLayout();
             this.lineBottom.BackColor = Color.FromArgb(0xf1, 0xec, 240);
-            manager1.ApplyResources(this.lineBottom, "lineBottom");
+            resources.ApplyResources(this.lineBottom, "lineBottom");
             this.lineBottom.Name = "lineBottom";
             this.lineTop.BackColor = Color.FromArgb(80, 0x6c, 0x7c);
-            manager1.ApplyResources(this.lineTop, "lineTop");
+            resources.ApplyResources(this.lineTop, "lineTop");
             this.lineTop.Name = "lineTop";
             this.lblTitle1.BackColor = Color.Transparent;
             this.lblTitle1.DrawLine = false;
-            manager1.ApplyResources(this.lblTitle1, "lblTitle1");
+            resources.ApplyResources(this.lblTitle1, "lblTitle1");
             this.lblTitle1.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.lblTitle1.Image = null;
             this.lblTitle1.Image2 = null;
@@ -82,13 +82,13 @@ namespace ePerformance.View
             this.lblTitle1.Name = "lblTitle1";
             this.lbl1.BackColor = Color.Transparent;
             this.lbl1.DrawLine = false;
-            manager1.ApplyResources(this.lbl1, "lbl1");
+            resources.ApplyResources(this.lbl1, "lbl1");
             this.lbl1.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.lbl1.Image = null;
             this.lbl1.Image2 = null;
             this.lbl1.ImageCount = 0;
             this.lbl1.Name = "lbl1";
-            manager1.ApplyResources(this.pgbMemory, "pgbMemory");
+            resources.ApplyResources(this.pgbMemory, "pgbMemory");
             this.pgbMemory.Maximum = 100;
             this.pgbMemory.Name = "pgbMemory";
             this.pgbMemory.Percentage = 0;
@@ -98,21 +98,21 @@ namespace ePerformance.View
             this.btnOptimize.BackColor = Color.FromArgb(0xc2, 0xcf, 0xda);
             this.btnOptimize.ButtonIcon = null;
             this.btnOptimize.DisableTextColor = Color.FromArgb(0xe7, 0xf2, 0xf7);
-            manager1.ApplyResources(this.btnOptimize, "btnOptimize");
+            resources.ApplyResources(this.btnOptimize, "btnOptimize");
             this.btnOptimize.ForeColor = Color.White;
             this.btnOptimize.Name = "btnOptimize";
             this.btnOptimize.TextRendering = TextRenderingHint.SystemDefault;
             this.btnOptimize.UseVisualStyleBackColor = false;
             this.btnOptimize.Click += new EventHandler(this.btnOptimize_Click);
             this.panel1.BackColor = Color.FromArgb(0xf1, 0xec, 240);
-            manager1.ApplyResources(this.panel1, "panel1");
+            resources.ApplyResources(this.panel1, "panel1");
             this.panel1.Name = "panel1";
             this.panel2.BackColor = Color.FromArgb(80, 0x6c, 0x7c);
-            manager1.ApplyResources(this.panel2, "panel2");
+            resources.ApplyResources(this.panel2, "panel2");
             this.panel2.Name = "panel2";
             this.lblTitle2.BackColor = Color.Transparent;
             this.lblTitle2.DrawLine = false;
-            manager1.ApplyResources(this.lblTitle2, "lblTitle2");
+            resources.ApplyResources(this.lblTitle2, "lblTitle2");
             this.lblTitle2.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.lblTitle2.Image = null;
             this.lblTitle2.Image2 = null;
@@ -120,7 +120,7 @@ namespace ePerformance.View
             this.lblTitle2.Name = "lblTitle2";
             this.lbl2.BackColor = Color.Transparent;
             this.lbl2.DrawLine = false;
-            manager1.ApplyResources(this.lbl2, "lbl2");
+            resources.ApplyResources(this.lbl2, "lbl2");
             this.lbl2.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.lbl2.Image = null;
             this.lbl2.Image2 = null;
@@ -128,14 +128,14 @@ namespace ePerformance.View
             this.lbl2.Name = "lbl2";
             this.chkOpt.AutoResize = false;
             this.chkOpt.BackColor = Color.Transparent;
-            manager1.ApplyResources(this.chkOpt, "chkOpt");
+            resources.ApplyResources(this.chkOpt, "chkOpt");
             this.chkOpt.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.chkOpt.Name = "chkOpt";
             this.chkOpt.UseVisualStyleBackColor = false;
             this.chkOpt.CheckedChanged += new EventHandler(this.checkedChanged);
             this.lbl3.BackColor = Color.Transparent;
             this.lbl3.DrawLine = false;
-            manager1.ApplyResources(this.lbl3, "lbl3");
+            resources.ApplyResources(this.lbl3, "lbl3");
             this.lbl3.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.lbl3.Image = null;
             this.lbl3.Image2 = null;
@@ -145,7 +145,7 @@ namespace ePerformance.View
             this.btnCheck.BackColor = Color.FromArgb(0xc2, 0xcf, 0xda);
             this.btnCheck.ButtonIcon = null;
             this.btnCheck.DisableTextColor = Color.FromArgb(0xe7, 0xf2, 0xf7);
-            manager1.ApplyResources(this.btnCheck, "btnCheck");
+            resources.ApplyResources(this.btnCheck, "btnCheck");
             this.btnCheck.ForeColor = Color.White;
             this.btnCheck.Name = "btnCheck";
             this.btnCheck.TextRendering = TextRenderingHint.SystemDefault;
@@ -153,17 +153,17 @@ namespace ePerformance.View
             this.btnCheck.Click += new EventHandler(this.btnCheck_Click);
             this.chkInform.AutoResize = false;
             this.chkInform.BackColor = Color.Transparent;
-            manager1.ApplyResources(this.chkInform, "chkInform");
+            resources.ApplyResources(this.chkInform, "chkInform");
             this.chkInform.ForeColor = Color.FromArgb(3, 0x3e, 0x68);
             this.chkInform.Name = "chkInform";
             this.chkInform.UseVisualStyleBackColor = false;
             this.chkInform.CheckedChanged += new EventHandler(this.checkedChanged);
             this.lblUsed.BackColor = Color.Transparent;
-            manager1.ApplyResources(this.lblUsed, "lblUsed");
+            resources.ApplyResources(this.lblUsed, "lblUsed");
             this.lblUsed.ForeColor = Color.White;
             this.lblUsed.Name = "lblUsed";
             this.lblFree.BackColor = Color.Transparent;
-            manager1.ApplyResources(this.lblFree, "lblFree");
+            resources.ApplyResources(this.lblFree, "lblFree");
             this.lblFree.ForeColor = Color.White;
             this.lblFree.Name = "lblFree";
             base.Controls.Add(this.lblFree);
@@ -183,7 +183,7 @@ namespace ePerformance.View
             base.Controls.Add(this.lblTitle1);
             base.Controls.Add(this.lblTitle2);
             base.Name = "MemoryView";
-            manager1.ApplyResources(this, "$this");
+            resources.ApplyResources(this, "$this");
             base.ResumeLayout(false);
         }
 
@@ -303,18 +303,18 @@ namespace ePerformance.View
         {
             // The dialog reuses the section title as its caption and is shown modally over this
             // control.
-            DiskDialog dialog1 = new DiskDialog();
-            dialog1.CaptionText = this.lblTitle2.Text;
+            DiskDialog dialog = new DiskDialog();
+            dialog.CaptionText = this.lblTitle2.Text;
             if (this.memory.MemoryUpgradRecommendation)
             {
-                dialog1.InfoText = ePerformance.View.Resources.stringsResources.NeedMemoryUpgrade;
+                dialog.InfoText = ePerformance.View.Resources.stringsResources.NeedMemoryUpgrade;
             }
             else
             {
-                dialog1.InfoText = ePerformance.View.Resources.stringsResources.NoNeedMemoryUpgrade;
+                dialog.InfoText = ePerformance.View.Resources.stringsResources.NoNeedMemoryUpgrade;
             }
-            dialog1.ShowDialog(this);
-            dialog1.Dispose();
+            dialog.ShowDialog(this);
+            dialog.Dispose();
         }
 
         /// <summary>
@@ -323,16 +323,16 @@ namespace ePerformance.View
         /// </summary>
         private void checkedChanged(object sender, EventArgs e)
         {
-            Alririo.Empowering.Windows.Forms.CheckBox box1 = sender as Alririo.Empowering.Windows.Forms.CheckBox;
-            if (box1 != null)
+            Alririo.Empowering.Windows.Forms.CheckBox box = sender as Alririo.Empowering.Windows.Forms.CheckBox;
+            if (box != null)
             {
-                if (box1.Equals(this.chkOpt))
+                if (box.Equals(this.chkOpt))
                 {
-                    this.memory.AutoMemOptEanbled = box1.Checked;
+                    this.memory.AutoMemOptEanbled = box.Checked;
                 }
-                else if (box1.Equals(this.chkInform))
+                else if (box.Equals(this.chkInform))
                 {
-                    this.memory.AutoInformEnabled = box1.Checked;
+                    this.memory.AutoInformEnabled = box.Checked;
                 }
             }
         }
