@@ -158,15 +158,14 @@ namespace MemCheck.Service
                 FileStream file = new FileStream(DataBackupFile, FileMode.Open, FileAccess.Read);
                 if (file != null)
                 {
-                    Stream writer = file;
-                    writer.Position = 0;
+                    file.Position = 0;
 
                     try
                     {
                         int d;
                         // Each byte is one sample, oldest first, in the same order OnStop writes
                         // them.
-                        while ((d = writer.ReadByte()) != -1)
+                        while ((d = file.ReadByte()) != -1)
                         {
                             buffer.Add(d);
                         }
@@ -177,7 +176,6 @@ namespace MemCheck.Service
                         buffer.Reset();
                     }
 
-                    writer.Close();
                     file.Close();
                 }
             }
@@ -207,17 +205,15 @@ namespace MemCheck.Service
                 FileStream file = new FileStream(DataBackupFile, FileMode.Create, FileAccess.Write);
                 if (file != null)
                 {
-                    Stream writer = file;
                     try
                     {
                         for (int d = 0; d < buffer.Count; d++)
                         {
-                            writer.WriteByte((byte)buffer[d]);
+                            file.WriteByte((byte)buffer[d]);
                         }
                     }
                     catch { }
 
-                    writer.Close();
                     file.Close();
                 }
 

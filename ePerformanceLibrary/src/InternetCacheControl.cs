@@ -152,7 +152,7 @@ namespace ePerformance.Library
 									{
 										// Counts bytes on disk; entries whose local file cannot be
 										// read add nothing.
-										FileInfo	fileInfo	= new FileInfo(System.Runtime.InteropServices.Marshal.PtrToStringAuto((System.IntPtr)ICEInfo.lpszLocalFileName));
+										FileInfo	fileInfo	= new FileInfo(System.Runtime.InteropServices.Marshal.PtrToStringAuto(ICEInfo.lpszLocalFileName));
 										rtn	+= fileInfo.Length;
 									}
 									catch
@@ -178,7 +178,7 @@ namespace ePerformance.Library
 							if ((ICEInfo.CacheEntryType & URLHISTORY_CACHE_ENTRY) == URLHISTORY_CACHE_ENTRY)
 							{
 								//must.
-								if(GetUrlCacheEntryInfo(System.Runtime.InteropServices.Marshal.PtrToStringAuto((System.IntPtr)ICEInfo.lpszSourceUrlName), buffer, ref structSize))
+								if(GetUrlCacheEntryInfo(System.Runtime.InteropServices.Marshal.PtrToStringAuto(ICEInfo.lpszSourceUrlName), buffer, ref structSize))
 								{
 									if (action == ActionType.DEL)
 									{
@@ -208,7 +208,7 @@ namespace ePerformance.Library
 							// size and retry once; a second failure ends the walk.
 							capacity = structSize;
 							buffer = Marshal.ReAllocHGlobal(buffer,(IntPtr)capacity);
-							if (!FindNextUrlCacheEntry(hEnumHandle, (IntPtr)buffer,ref structSize))
+							if (!FindNextUrlCacheEntry(hEnumHandle, buffer,ref structSize))
 								break;
 						}
 					}

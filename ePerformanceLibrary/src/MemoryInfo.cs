@@ -23,8 +23,7 @@ namespace ePerformance.Library
             // buffer; when the function fails it returns false.
             lpBuffer.dwLength = Marshal.SizeOf(lpBuffer);
 
-            bool is_success = NativeMethods.GlobalMemoryStatusEx(ref lpBuffer);
-            return is_success;
+            return NativeMethods.GlobalMemoryStatusEx(ref lpBuffer);
         }
         #endregion UNMANAGED
 

@@ -58,7 +58,7 @@ namespace ePerformance.Library
                         else
                         {
                             // Processes that cannot be opened are skipped.
-                            if ((hProcessHandle = NativeAPI.OpenProcess((uint)ProcessAccessFlags.ALL, false, (uint)procEntry.th32ProcessID)) != IntPtr.Zero)
+                            if ((hProcessHandle = NativeAPI.OpenProcess((uint)ProcessAccessFlags.ALL, false, procEntry.th32ProcessID)) != IntPtr.Zero)
                             {
                                 NativeAPI.SetProcessWorkingSetSize(hProcessHandle, -1, -1);
                                 NativeAPI.CloseHandle(hProcessHandle);

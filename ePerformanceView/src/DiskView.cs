@@ -384,8 +384,8 @@ namespace ePerformance.View
                     if (mainView != null && !mainView.Disposing && !labelTmpInternetFiles.Disposing)
                     {
                         // Byte counts go through SizeString with SizeEnum.BestFit, which picks the
-                        // unit for display. The long is cast to double for it.
-                        Common.UpdateString(labelTmpInternetFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.BestFit));
+                        // unit for display.
+                        Common.UpdateString(labelTmpInternetFiles, FormattedString.SizeString(SizeOrNumber, SizeEnum.BestFit));
                     }
                     break;
 
@@ -394,7 +394,7 @@ namespace ePerformance.View
 
                     if (mainView != null && !mainView.Disposing && !labelTmpSystemFiles.Disposing)
                     {
-                        Common.UpdateString(labelTmpSystemFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.BestFit));
+                        Common.UpdateString(labelTmpSystemFiles, FormattedString.SizeString(SizeOrNumber, SizeEnum.BestFit));
                     }
                     break;
 
@@ -414,7 +414,7 @@ namespace ePerformance.View
 
                     if (mainView != null && !mainView.Disposing && !labelRecycleBinFiles.Disposing)
                     {
-                        Common.UpdateString(labelRecycleBinFiles, FormattedString.SizeString((double)SizeOrNumber, SizeEnum.BestFit));
+                        Common.UpdateString(labelRecycleBinFiles, FormattedString.SizeString(SizeOrNumber, SizeEnum.BestFit));
                     }
                     break;
 

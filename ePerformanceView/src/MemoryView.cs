@@ -203,7 +203,7 @@ namespace ePerformance.View
 
         private void initColorSkin()
         {
-            if (((UISetting.ModelEnum) UISetting.AppearanceChange) == UISetting.ModelEnum.AlmostBlack)
+            if (UISetting.AppearanceChange == UISetting.ModelEnum.AlmostBlack)
             {
                 this.lblTitle1.ForeColor = this.lblTitle2.ForeColor = this.lbl1.ForeColor = this.lbl2.ForeColor = this.lbl3.ForeColor = this.chkOpt.ForeColor = this.chkInform.ForeColor = Color.Black;
                 this.lineTop.BackColor = this.panel2.BackColor = UISetting.UpperLine;
@@ -239,10 +239,10 @@ namespace ePerformance.View
             // labels would fail.
             if (!base.Disposing)
             {
-                this.lblUsed.Text = string.Format("{0} ({1}%)", FormattedString.SizeString((double) usedMem, SizeEnum.MB), usedPercent);
+                this.lblUsed.Text = string.Format("{0} ({1}%)", FormattedString.SizeString(usedMem, SizeEnum.MB), usedPercent);
                 // Free is derived as total minus used, so the two percentages always add up to
                 // 100.
-                this.lblFree.Text = string.Format("{0} ({1}%)", FormattedString.SizeString((double) (this.memory.TotalPhysicalMemory - usedMem), SizeEnum.MB), 100 - usedPercent);
+                this.lblFree.Text = string.Format("{0} ({1}%)", FormattedString.SizeString(this.memory.TotalPhysicalMemory - usedMem, SizeEnum.MB), 100 - usedPercent);
                 this.pgbMemory.Value = usedPercent;
             }
         }
