@@ -435,13 +435,13 @@ namespace ePerformance.Model
         private void emptyTypedURL()
         {
             int index = 1;
-            ArrayList myInfo = RegControl.OpenRegValue(typedUrlPath + index.ToString(), RegControl.RegOpenType.Write);
-            if (myInfo == null)
+            ArrayList regInfo = RegControl.OpenRegValue(typedUrlPath + index.ToString(), RegControl.RegOpenType.Write);
+            if (regInfo == null)
             {
                 return;
             }
-            RegistryKey regKey = myInfo[0] as RegistryKey;
-            string regValue = myInfo[1] as string;
+            RegistryKey regKey = regInfo[0] as RegistryKey;
+            string regValue = regInfo[1] as string;
             while (regKey != null)
             {
                 string data = regKey.GetValue(regValue) as string;
@@ -452,13 +452,13 @@ namespace ePerformance.Model
                     regKey.DeleteValue(regValue);
                     regKey.Close();
                     index++;
-                    myInfo = RegControl.OpenRegValue(typedUrlPath + index.ToString(), RegControl.RegOpenType.Write);
-                    if (myInfo == null)
+                    regInfo = RegControl.OpenRegValue(typedUrlPath + index.ToString(), RegControl.RegOpenType.Write);
+                    if (regInfo == null)
                     {
                         return;
                     }
-                    regKey = myInfo[0] as RegistryKey;
-                    regValue = myInfo[1] as string;
+                    regKey = regInfo[0] as RegistryKey;
+                    regValue = regInfo[1] as string;
                 }
                 else
                 {

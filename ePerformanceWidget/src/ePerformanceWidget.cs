@@ -296,21 +296,21 @@ namespace ePerformance.Widget
                 this.freedMemory = 0;
 
             // Reckon for getting my released disk space
-            long temp = this.previousTmpInternetFiles - this.disk.TmpInternetFilesSize;
-            if (temp > 0)
-                this.currentFreedDiskSpace += temp;
+            long freed = this.previousTmpInternetFiles - this.disk.TmpInternetFilesSize;
+            if (freed > 0)
+                this.currentFreedDiskSpace += freed;
 
-            temp = this.previousTmpSystemFiles - this.disk.TmpSystemFilesSize;
-            if (temp > 0)
-                this.currentFreedDiskSpace += temp;
+            freed = this.previousTmpSystemFiles - this.disk.TmpSystemFilesSize;
+            if (freed > 0)
+                this.currentFreedDiskSpace += freed;
 
             // Each category is measured separately and only a shrink counts, so growth in one
             // (e.g. the recycle bin filling during the run) never cancels what another freed.
             // Example: internet files 500 KB to 100 KB, recycle bin 0 to 50 KB gives 400 KB, not
             // 350 KB.
-            temp = this.previousRecycleBin - this.disk.RecycleBinSize;
-            if (temp > 0)
-                this.currentFreedDiskSpace += temp;
+            freed = this.previousRecycleBin - this.disk.RecycleBinSize;
+            if (freed > 0)
+                this.currentFreedDiskSpace += freed;
 
 
             // Both sizes are formatted with SizeEnum.KB; a zero result still prints a value
@@ -348,12 +348,12 @@ namespace ePerformance.Widget
 
             // The main suite is found by its window title; when it is not running nothing is
             // posted and the click only resets the drag state.
-            IntPtr hTmp = FindWindow(null, "Alririo Empowering Technology");
-            if (hTmp != IntPtr.Zero)
+            IntPtr hWnd = FindWindow(null, "Alririo Empowering Technology");
+            if (hWnd != IntPtr.Zero)
             {
                 // 5000 is passed as wParam as it stands; the receiving window decides what it
                 // means.
-                PostMessage(hTmp, WM_ETFLAUNCH, 5000, 0);
+                PostMessage(hWnd, WM_ETFLAUNCH, 5000, 0);
             }
 
             cleanUpDrag();
